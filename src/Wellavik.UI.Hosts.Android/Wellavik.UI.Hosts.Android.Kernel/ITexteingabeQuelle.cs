@@ -1,0 +1,15 @@
+using Wellavik.UI.Eingabe;
+
+namespace Wellavik.UI.Hosts.Android;
+
+/// <summary>
+/// Was die Verbindung vom Fenster fragt: ob es Texteingabe will und welchen Stand es hat.
+/// </summary>
+internal interface ITexteingabeQuelle
+{
+    /// <summary>Ob das fokussierte Element Texteingabe verlangt — sonst gibt es keine.</summary>
+    bool Sichtbar { get; }
+
+    /// <summary>Der Stand, der dem Rahmenwerk gemeldet wird.</summary>
+    TexteingabeZustand Texteingabe { get; }
+}
