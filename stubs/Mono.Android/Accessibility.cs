@@ -1,0 +1,151 @@
+// Stands in for Android: Android.Views.Accessibility — node infos that keep what is set on them, events, and an
+// accessibility manager that a driver switches on and off.
+using Android.OS;
+using Java.Lang;
+
+namespace Android.Views.Accessibility;
+
+public class AccessibilityNodeProvider : Java.Lang.Object
+{
+    public virtual AccessibilityNodeInfo? CreateAccessibilityNodeInfo(int virtualViewId) => null;
+    public virtual bool PerformAction(int virtualViewId, Action action, Bundle? arguments) => false;
+    public virtual AccessibilityNodeInfo? FindFocus(NodeFocus focus) => null;
+}
+
+public class AccessibilityNodeInfo : Java.Lang.Object
+{
+    readonly List<int> _kinder = [];
+    Android.Graphics.Rect _grenzen = new();
+
+    public static AccessibilityNodeInfo Obtain(View source) => new();
+    public static AccessibilityNodeInfo Obtain(View root, int virtualDescendantId) => new();
+
+    public string? PaneTitle { get; set; }
+    public string? PackageName { get; set; }
+    public string? ClassName { get; set; }
+    public ICharSequence? TextFormatted { get; set; }
+    public ICharSequence? ContentDescriptionFormatted { get; set; }
+    public string? HintText { get; set; }
+    public Bundle? Extras { get; } = new();
+    public bool Checkable { get; set; }
+    public bool Checked { get; set; }
+    public bool Enabled { get; set; }
+    public bool Focusable { get; set; }
+    public bool Focused { get; set; }
+    public bool Selected { get; set; }
+    public bool Editable { get; set; }
+    public bool Password { get; set; }
+    public bool Scrollable { get; set; }
+    public bool VisibleToUser { get; set; }
+    public bool AccessibilityFocused { get; set; }
+    public AccessibilityLiveRegion LiveRegion { get; set; }
+    public IList<AccessibilityAction> ActionList { get; } = new List<AccessibilityAction>();
+    public int ChildCount => _kinder.Count;
+    public int TextSelectionStart { get; private set; } = -1;
+    public int TextSelectionEnd { get; private set; } = -1;
+
+    public void AddChild(View root, int virtualDescendantId) => _kinder.Add(virtualDescendantId);
+    public void AddAction(AccessibilityAction? action) { if (action is not null) ActionList.Add(action); }
+    public void SetCollectionInfo(CollectionInfo? collectionInfo) { }
+    public void SetCollectionItemInfo(CollectionItemInfo? collectionItemInfo) { }
+    public void SetRangeInfo(RangeInfo? rangeInfo) { }
+    public void SetTextSelection(int start, int end) => (TextSelectionStart, TextSelectionEnd) = (start, end);
+    public void SetParent(View root, int virtualDescendantId) { }
+    public void SetBoundsInScreen(Android.Graphics.Rect? bounds) => _grenzen = bounds ?? new();
+    public void GetBoundsInScreen(Android.Graphics.Rect outBounds) =>
+        (outBounds.Left, outBounds.Top, outBounds.Right, outBounds.Bottom) = (_grenzen.Left, _grenzen.Top, _grenzen.Right, _grenzen.Bottom);
+
+    public class AccessibilityAction(int actionId, string? label) : Java.Lang.Object
+    {
+        public static AccessibilityAction? ActionSetProgress { get; } = new(0x0102003d, null);
+        public int Id => actionId;
+        public string? Label => label;
+    }
+
+    public class CollectionInfo : Java.Lang.Object
+    {
+        public static CollectionInfo? Obtain(int rowCount, int columnCount, bool hierarchical, SelectionMode selectionMode) => new();
+    }
+
+    public class CollectionItemInfo : Java.Lang.Object
+    {
+        public static CollectionItemInfo? Obtain(int rowIndex, int rowSpan, int columnIndex, int columnSpan, bool heading, bool selected) => new();
+    }
+
+    public class RangeInfo : Java.Lang.Object
+    {
+        public static RangeInfo? Obtain(RangeType type, float min, float max, float current) => new();
+    }
+}
+
+public class AccessibilityEvent : Java.Lang.Object
+{
+    AccessibilityEvent(EventTypes art) => EventType = art;
+
+    public static AccessibilityEvent Obtain(EventTypes eventType) => new(eventType);
+
+    public EventTypes EventType { get; }
+    public string? PackageName { get; set; }
+    public string? ClassName { get; set; }
+    public ContentChangeTypes ContentChangeTypes { get; set; }
+    public IList<ICharSequence>? Text { get; } = new List<ICharSequence>();
+    /// <summary>Stand-in: the virtual id given to SetSource.</summary>
+    public int Quelle { get; private set; } = View.NoId;
+
+    public void SetSource(View root, int virtualDescendantId) => Quelle = virtualDescendantId;
+}
+
+/// <summary>Off until a driver switches it on.</summary>
+public class AccessibilityManager : Java.Lang.Object
+{
+    readonly List<IAccessibilityStateChangeListener> _horcher = [];
+
+    public bool IsEnabled { get; private set; }
+    public bool IsTouchExplorationEnabled { get; private set; }
+
+    public bool AddAccessibilityStateChangeListener(IAccessibilityStateChangeListener listener)
+    {
+        if (_horcher.Contains(listener)) return false;
+        _horcher.Add(listener);
+        return true;
+    }
+
+    public bool RemoveAccessibilityStateChangeListener(IAccessibilityStateChangeListener listener) => _horcher.Remove(listener);
+
+    /// <summary>Stand-in: switches accessibility and touch exploration; a change of the first is told to the listeners.</summary>
+    public void Schalte(bool an, bool erkunden = false)
+    {
+        bool gewechselt = an != IsEnabled;
+        (IsEnabled, IsTouchExplorationEnabled) = (an, an && erkunden);
+        if (gewechselt) foreach (var h in _horcher.ToArray()) h.OnAccessibilityStateChanged(an);
+    }
+
+    public interface IAccessibilityStateChangeListener
+    {
+        void OnAccessibilityStateChanged(bool enabled);
+    }
+}
+
+public enum Action
+{
+    Focus = 0x1, ClearFocus = 0x2, Select = 0x4, ClearSelection = 0x8, Click = 0x10, AccessibilityFocus = 0x40,
+    ClearAccessibilityFocus = 0x80, ScrollForward = 0x1000, ScrollBackward = 0x2000, SetSelection = 0x20000,
+    Expand = 0x40000, Collapse = 0x80000, SetText = 0x200000,
+}
+
+[Flags]
+public enum EventTypes
+{
+    ViewClicked = 0x1, ViewSelected = 0x4, ViewFocused = 0x8, WindowStateChanged = 0x20, ViewHoverEnter = 0x80,
+    ViewHoverExit = 0x100, WindowContentChanged = 0x800, ViewScrolled = 0x1000, ViewTextSelectionChanged = 0x2000,
+    Announcement = 0x4000, ViewAccessibilityFocused = 0x8000, ViewAccessibilityFocusCleared = 0x10000,
+}
+
+[Flags]
+public enum ContentChangeTypes { Undefined = 0, Subtree = 0x1, Text = 0x2, ContentDescription = 0x4, PaneAppeared = 0x10, StateDescription = 0x40 }
+
+public enum SelectionMode { None = 0, Single = 1, Multiple = 2 }
+
+public enum RangeType { Int = 0, Float = 1, Percent = 2 }
+
+public enum NodeFocus { Input = 1, Accessibility = 2 }

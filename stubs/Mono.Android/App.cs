@@ -1,0 +1,140 @@
+// Stands in for Android: Android.App — an activity, its lifecycle and the Instrumentation that drives it.
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App;
+
+public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+
+public class Activity : Context
+{
+    enum Stufe { Neu, Erzeugt, Gestartet, Fortgesetzt, Zerstoert }
+
+    Stufe _stufe;
+    View? _inhalt;
+    readonly List<(Intent Absicht, int Code)> _gestartet = [];
+
+    public Activity() => Window = new Android.Views.Window(this);
+
+    public Android.Views.Window? Window { get; }
+    public bool IsFinishing { get; private set; }
+    public bool IsDestroyed => _stufe == Stufe.Zerstoert;
+
+    protected virtual void OnCreate(Bundle? savedInstanceState) { }
+    public virtual void OnConfigurationChanged(Configuration newConfig) { }
+    protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent? data) { }
+    protected virtual void OnStart() { }
+    protected virtual void OnResume() { }
+    protected virtual void OnPause() { }
+    protected virtual void OnStop() { }
+    protected virtual void OnDestroy() { }
+    protected virtual void OnSaveInstanceState(Bundle outState) { }
+    public virtual void OnTrimMemory(TrimMemory level) { }
+    public virtual void OnLowMemory() { }
+
+    /// <summary>Attaches the view to the window; the system's insets follow on the looper.</summary>
+    public void SetContentView(View? view)
+    {
+        _inhalt?.Loese();
+        _inhalt = view;
+        if (view is null) return;
+        var m = Resources!.DisplayMetrics!;
+        view.Haenge(m.WidthPixels, m.HeightPixels);
+        Window!.SendeEinzuege();
+        if (_stufe == Stufe.Fortgesetzt) (view as SurfaceView)?.ZeigeSurface(m.WidthPixels, m.HeightPixels);
+    }
+
+    internal View? Inhalt => _inhalt;
+
+    public Android.Window.IOnBackInvokedDispatcher OnBackInvokedDispatcher =>
+        throw new PlatformNotSupportedException("OnBackInvokedDispatcher needs API 33.");
+
+    /// <summary>Pauses, stops and destroys the activity on the looper.</summary>
+    public void Finish()
+    {
+        if (IsFinishing || IsDestroyed) return;
+        IsFinishing = true;
+        Looper.MainLooper!.Stelle(() =>
+        {
+            Verlasse();
+            if (!IsDestroyed) PerformDestroy();
+        });
+    }
+
+    /// <summary>Puts the task in the background: the activity pauses and stops on the looper.</summary>
+    public bool MoveTaskToBack(bool nonRoot)
+    {
+        Looper.MainLooper!.Stelle(Verlasse);
+        return true;
+    }
+
+    void Verlasse()
+    {
+        if (_stufe == Stufe.Fortgesetzt) PerformPause();
+        if (_stufe == Stufe.Gestartet) PerformStop();
+    }
+
+    public DragAndDropPermissions? RequestDragAndDropPermissions(DragEvent? e) => null;
+
+    /// <summary>Recorded until Instrumentation.Beantworte answers it.</summary>
+    public void StartActivityForResult(Intent intent, int requestCode) => _gestartet.Add((intent, requestCode));
+
+    /// <summary>Stand-in: the activities started for a result and not yet answered, oldest first.</summary>
+    public IReadOnlyList<(Intent Absicht, int Code)> Gestartet => _gestartet;
+
+    internal void PerformCreate(Bundle? b) { _stufe = Stufe.Erzeugt; OnCreate(b); }
+    internal void PerformStart() { OnStart(); _stufe = Stufe.Gestartet; }
+
+    internal void PerformResume()
+    {
+        OnResume();
+        _stufe = Stufe.Fortgesetzt;
+        var m = Resources!.DisplayMetrics!;
+        (_inhalt as SurfaceView)?.ZeigeSurface(m.WidthPixels, m.HeightPixels);
+    }
+
+    internal void PerformPause() { OnPause(); _stufe = Stufe.Gestartet; }
+
+    internal void PerformStop()
+    {
+        OnStop();
+        _stufe = Stufe.Erzeugt;
+        (_inhalt as SurfaceView)?.VerbirgSurface();
+    }
+
+    internal void PerformDestroy()
+    {
+        OnDestroy();
+        _stufe = Stufe.Zerstoert;
+        _inhalt?.Loese();
+    }
+
+    internal void PerformSaveInstanceState(Bundle b) => OnSaveInstanceState(b);
+
+    internal void Beantworte(Result ergebnis, Intent? daten)
+    {
+        var (_, code) = _gestartet[0];
+        _gestartet.RemoveAt(0);
+        OnActivityResult(code, ergebnis, daten);
+    }
+}
+
+/// <summary>Drives activities as Android does.</summary>
+public class Instrumentation : Java.Lang.Object
+{
+    public void CallActivityOnCreate(Activity activity, Bundle? icicle) => activity.PerformCreate(icicle);
+    public void CallActivityOnStart(Activity activity) => activity.PerformStart();
+    public void CallActivityOnResume(Activity activity) => activity.PerformResume();
+    public void CallActivityOnPause(Activity activity) => activity.PerformPause();
+    public void CallActivityOnStop(Activity activity) => activity.PerformStop();
+    public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
+    public void CallActivityOnSaveInstanceState(Activity activity, Bundle outState) => activity.PerformSaveInstanceState(outState);
+
+    /// <summary>Runs the main looper on this thread until it is idle; one frame runs in between.</summary>
+    public void WaitForIdleSync() => Looper.MainLooper!.Pumpe();
+
+    /// <summary>Stand-in: answers the oldest activity that <paramref name="activity"/> started for a result.</summary>
+    public void Beantworte(Activity activity, Result ergebnis, Intent? daten) => activity.Beantworte(ergebnis, daten);
+}

@@ -1,0 +1,133 @@
+// Stands in for Android: Android.Print — a print manager whose spooler runs a document adapter on the looper and
+// has it write the document into a PDF file.
+using Android.OS;
+
+namespace Android.Print;
+
+public class PrintManager : Java.Lang.Object
+{
+    /// <summary>Stand-in: the folder the spooler writes the documents to.</summary>
+    public static string Ordner { get; set; } = Path.Combine(Path.GetTempPath(), "wellavik-druck");
+
+    public IList<PrintJob> PrintJobs { get; } = new List<PrintJob>();
+
+    /// <summary>Lays the document out and writes all its pages, on the looper, as the print dialog would.</summary>
+    public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes? attributes)
+    {
+        var auftrag = new PrintJob(new PrintJobInfo(printJobName, attributes),
+            Path.Combine(Ordner, $"{PrintJobs.Count + 1}-{string.Join("_", printJobName.Split(Path.GetInvalidFileNameChars()))}.pdf"));
+        PrintJobs.Add(auftrag);
+        Looper.MainLooper!.Stelle(() =>
+        {
+            var signal = new CancellationSignal();
+            documentAdapter.OnStart();
+            documentAdapter.OnLayout(null, attributes, signal, new PrintDocumentAdapter.LayoutResultCallback((info, _) =>
+            {
+                Directory.CreateDirectory(Ordner);
+                var ziel = new ParcelFileDescriptor(File.Create(auftrag.Datei));
+                documentAdapter.OnWrite([PageRange.AllPages], ziel, signal, new PrintDocumentAdapter.WriteResultCallback(fertig =>
+                {
+                    ziel.Close();
+                    auftrag.IsCompleted = fertig;
+                    auftrag.IsFailed = !fertig;
+                    documentAdapter.OnFinish();
+                }));
+            }, () => { auftrag.IsFailed = true; documentAdapter.OnFinish(); }), null);
+        });
+        return auftrag;
+    }
+}
+
+public class PrintJob : Java.Lang.Object
+{
+    internal PrintJob(PrintJobInfo info, string datei) => (Info, Datei) = (info, datei);
+
+    public PrintJobInfo Info { get; }
+    public bool IsCompleted { get; internal set; }
+    public bool IsFailed { get; internal set; }
+    /// <summary>Stand-in: the PDF file of the job.</summary>
+    public string Datei { get; }
+}
+
+public class PrintJobInfo(string label, PrintAttributes? attributes) : Java.Lang.Object
+{
+    public string Label => label;
+    public PrintAttributes? Attributes => attributes;
+}
+
+public class PrintAttributes : Java.Lang.Object
+{
+    MediaSize? _medium;
+
+    public MediaSize? GetMediaSize() => _medium;
+
+    public class Builder : Java.Lang.Object
+    {
+        readonly PrintAttributes _attribute = new();
+        public Builder SetMediaSize(MediaSize mediaSize) { _attribute._medium = mediaSize; return this; }
+        public PrintAttributes Build() => _attribute;
+    }
+
+    /// <summary>A paper size in thousandths of an inch.</summary>
+    public class MediaSize(string id, string label, int widthMils, int heightMils) : Java.Lang.Object
+    {
+        public string Id => id;
+        public string Label => label;
+        public int WidthMils => widthMils;
+        public int HeightMils => heightMils;
+        public bool IsPortrait => heightMils >= widthMils;
+    }
+}
+
+public abstract class PrintDocumentAdapter : Java.Lang.Object
+{
+    public virtual void OnStart() { }
+    public abstract void OnLayout(PrintAttributes? oldAttributes, PrintAttributes? newAttributes, CancellationSignal? cancellationSignal, LayoutResultCallback? callback, Bundle? extras);
+    public abstract void OnWrite(PageRange[]? pages, ParcelFileDescriptor? destination, CancellationSignal? cancellationSignal, WriteResultCallback? callback);
+    public virtual void OnFinish() { }
+
+    public class LayoutResultCallback : Java.Lang.Object
+    {
+        readonly Action<PrintDocumentInfo?, bool> _fertig;
+        readonly System.Action _fehler;
+
+        internal LayoutResultCallback(Action<PrintDocumentInfo?, bool> fertig, System.Action fehler) => (_fertig, _fehler) = (fertig, fehler);
+
+        public virtual void OnLayoutFinished(PrintDocumentInfo? info, bool changed) => _fertig(info, changed);
+        public virtual void OnLayoutFailed(string? error) => _fehler();
+        public virtual void OnLayoutCancelled() => _fehler();
+    }
+
+    public class WriteResultCallback : Java.Lang.Object
+    {
+        readonly Action<bool> _fertig;
+
+        internal WriteResultCallback(Action<bool> fertig) => _fertig = fertig;
+
+        public virtual void OnWriteFinished(PageRange[]? pages) => _fertig(true);
+        public virtual void OnWriteFailed(string? error) => _fertig(false);
+        public virtual void OnWriteCancelled() => _fertig(false);
+    }
+}
+
+public class PrintDocumentInfo : Java.Lang.Object
+{
+    PrintDocumentInfo(string name, int seiten) => (Name, PageCount) = (name, seiten);
+
+    public string Name { get; }
+    public int PageCount { get; }
+
+    public class Builder(string name) : Java.Lang.Object
+    {
+        int _seiten = -1;
+        public Builder SetPageCount(int pageCount) { _seiten = pageCount; return this; }
+        public PrintDocumentInfo Build() => new(name, _seiten);
+    }
+}
+
+public class PageRange(int start, int end) : Java.Lang.Object
+{
+    public static PageRange AllPages { get; } = new(0, int.MaxValue);
+    public int Start => start;
+    public int End => end;
+}
