@@ -31,6 +31,7 @@ public sealed class AndroidFenster
     private AndroidDruck? _druck;
     private EingabeVerwaltung? _ablageziel;
     private DataObject? _vorschau;
+    private Point _ziehlage;
     private global::Android.Views.DragAndDropPermissions? _ablagerechte;
     private (TaskCompletionSource<DragDropEffects> Ende, uint Zeiger)? _hinaus;
 
@@ -319,6 +320,39 @@ public sealed class AndroidFenster
             return Task.FromResult(DragDropEffects.None);
         }
         return ende.Task;
+    }
+
+    /// <summary>
+    /// Ein Ziehereignis von Android: beim Beginn die Vorschau der angebotenen Formate, Lage und Verlassen mit ihr an das
+    /// Ablageziel, beim Ablegen die vollen Daten; das Ende schließt ein eigenes Ziehen hinaus ab.
+    /// </summary>
+    /// <param name="e">Das Ereignis.</param>
+    /// <param name="dichte">Bildpunkte je geräteunabhängigem Pixel.</param>
+    /// <returns>Beim Beginn, ob das Fenster das Ziehen verfolgt; beim Ablegen, ob das Ziel annahm.</returns>
+    internal bool Ziehereignis(global::Android.Views.DragEvent e, double dichte)
+    {
+        var aktion = (int)e.Action;
+        if (aktion == AndroidZiehen.AktionBeendet)
+        {
+            EndeHinaus(e.Result);
+            _vorschau = null;
+            return true;
+        }
+        if (_geschlossen) return false;
+        if (aktion == AndroidZiehen.AktionBegonnen)
+        {
+            _vorschau = AndroidZiehen.Vorschau(Typen(e.ClipDescription));
+            return _ablageziel is not null || _hinaus is not null;
+        }
+        if (_ablageziel is not { } ziel || AndroidZiehen.Art(aktion) is not { } art) return false;
+        // Das Betreten trägt keine Lage: es gilt die zuletzt bekannte.
+        if (aktion != AndroidZiehen.AktionBetreten) _ziehlage = new Point(e.GetX() / dichte, e.GetY() / dichte);
+        if (art != EingabeArt.Ablegen)
+        {
+            ziel.Ziehe(art, _ziehlage, _vorschau ?? new DataObject());
+            return true;
+        }
+        return ziel.Ziehe(art, _ziehlage, e.LocalState is EigeneZiehdaten eigene ? eigene.Daten : LiesAblage(e));
     }
 
     /// <summary>Baut aus einem eigenen Clipeintrag einen Android-Clipeintrag.</summary>

@@ -78,6 +78,42 @@ internal sealed class AndroidEingabe
         ziel(EingabeEreignis.Zeiger(art, ZeigerId(z), Art(z.Werkzeug), Lage(z, skalierung), knoepfe, gewechselt, mod, zeit, knoepfe == 0 ? 0f : druck));
     }
 
+    /// <summary>
+    /// Meldet ein MotionEvent: Ab und Auf für den Zeiger seiner Aktion (Index in den Bits 8–15), Bewegung und Abbruch
+    /// für alle, Schweben und Rad für den ersten, Tastenwechsel nur für die Maus.
+    /// </summary>
+    public void Bewegung(int aktion, ReadOnlySpan<Zeigerdaten> zeiger, int knopfZustand, int meta,
+        float vertikal, float horizontal, double skalierung, long zeit, Action<EingabeEreignis> ziel)
+    {
+        int index = (aktion >> 8) & 0xFF;
+        if (zeiger.IsEmpty) return;
+        var mod = Modifikatoren(meta);
+        var erster = zeiger[0];
+        switch (aktion & 0xFF)
+        {
+            case AktionAb or AktionZeigerAb when index < zeiger.Length:
+                Melde(EingabeArt.ZeigerAb, zeiger[index], true, knopfZustand, mod, skalierung, zeit, ziel);
+                break;
+            case AktionAuf or AktionZeigerAuf when index < zeiger.Length:
+                Melde(EingabeArt.ZeigerAuf, zeiger[index], false, knopfZustand, mod, skalierung, zeit, ziel);
+                break;
+            case AktionBewegt or AktionAbbruch:
+                var art = (aktion & 0xFF) == AktionBewegt ? EingabeArt.ZeigerBewegt : EingabeArt.ZeigerAbbruch;
+                foreach (var z in zeiger) Melde(art, z, art == EingabeArt.ZeigerBewegt, knopfZustand, mod, skalierung, zeit, ziel);
+                break;
+            case AktionSchweben or AktionSchwebenEin or AktionSchwebenAus:
+                Melde((aktion & 0xFF) switch { AktionSchwebenEin => EingabeArt.ZeigerEin, AktionSchwebenAus => EingabeArt.ZeigerAus, _ => EingabeArt.ZeigerBewegt },
+                    erster, false, knopfZustand, mod, skalierung, zeit, ziel);
+                break;
+            case AktionRollen:
+                Melde(EingabeArt.Rad, erster, false, knopfZustand, mod, skalierung, zeit, e => ziel(e with { Rad = new Point(horizontal, vertikal) }));
+                break;
+            case AktionTasteAb or AktionTasteAuf when erster.Werkzeug == WerkzeugMaus:
+                Melde((aktion & 0xFF) == AktionTasteAb ? EingabeArt.ZeigerAb : EingabeArt.ZeigerAuf, erster, true, knopfZustand, mod, skalierung, zeit, ziel);
+                break;
+        }
+    }
+
     private static Point Lage(in Zeigerdaten z, double skalierung) =>
         Plattformmass.InEinheiten(z.X, z.Y, skalierung);
 
