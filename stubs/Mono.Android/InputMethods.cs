@@ -51,6 +51,7 @@ public class InputMethodManager : Java.Lang.Object
 
     public bool ShowSoftInput(View view, ShowFlags flags)
     {
+        if (_sicht != view) Sichtbar = false;   // the keyboard belongs to the window it was shown for
         _sicht = view;
         Schalte(true);
         return true;
