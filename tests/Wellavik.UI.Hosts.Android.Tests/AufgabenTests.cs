@@ -267,17 +267,17 @@ public class AufgabenTests
         Assert.Equal((Intent.ActionOpenDocument, "text/plain"), (absicht.Action, absicht.Type));
         Assert.Contains(Intent.CategoryOpenable, absicht.Categories);
         g.Android.Beantworte(g.Aktivitaet, Result.Ok, new Intent().SetData(AUri.Parse("content://dokumente/brief.txt")));
-        using (var leser = new StreamReader(Assert.Single(offen.Result).OeffneLesen())) Assert.Equal("Hallo", leser.ReadToEnd());
+        using (var leser = new StreamReader(Assert.Single(Geraet.Ergebnis(offen)).OeffneLesen())) Assert.Equal("Hallo", leser.ReadToEnd());
 
         var speichern = auswahl.SpeichereAsync(new DateiSpeichernOptionen("notiz", "txt", []), default);
         Assert.Equal("notiz.txt", g.Aktivitaet.Gestartet[0].Absicht.GetStringExtra(Intent.ExtraTitle));
         g.Android.Beantworte(g.Aktivitaet, Result.Ok, new Intent().SetData(AUri.Parse("content://dokumente/notiz.txt")));
-        using (var schreiber = new StreamWriter(speichern.Result!.OeffneSchreiben())) schreiber.Write("neu");
+        using (var schreiber = new StreamWriter(Geraet.Ergebnis(speichern)!.OeffneSchreiben())) schreiber.Write("neu");
         Assert.Equal("neu", File.ReadAllText(Path.Combine(ContentResolver.Ordner, "dokumente", "notiz.txt")));
 
         var ordner = auswahl.WaehleOrdnerAsync(new OrdnerOptionen(), default);
         g.Android.Beantworte(g.Aktivitaet, Result.Ok, new Intent().SetData(AUri.Parse("content://dokumente/tree/ablage")));
-        Assert.Equal("content://dokumente/tree/ablage", Assert.Single(ordner.Result).Adresse.ToString());
+        Assert.Equal("content://dokumente/tree/ablage", Assert.Single(Geraet.Ergebnis(ordner)).Adresse.ToString());
     }
 
     [Fact]
@@ -289,7 +289,7 @@ public class AufgabenTests
         var seite = new PixelFlaeche(2, 2);
         var fertig = druck.DruckeAsync(new Druckauftrag("Bericht", new Seiteneinrichtung(new Papierformat("A4", 210, 297), Quer: true), [seite, seite]), default);
         g.Leerlauf();
-        Assert.True(fertig.Result);
+        Assert.True(Geraet.Ergebnis(fertig));
         var auftrag = ((PrintManager)g.Aktivitaet.GetSystemService(Context.PrintService)!).PrintJobs[^1];
         var blatt = auftrag.Info.Attributes!.GetMediaSize()!;
         Assert.Equal(("Bericht", "ISO_A4", 11693, 8268), (auftrag.Info.Label, blatt.Id, blatt.WidthMils, blatt.HeightMils));
@@ -358,7 +358,7 @@ public class AufgabenTests
         var daten = new DataObject();
         daten.SetText("hallo");
         Assert.False(g.Fenster.KannZiehenHinaus);
-        Assert.Equal(DragDropEffects.None, g.Fenster.ZieheHinausAsync(daten, DragDropEffects.Copy).Result);
+        Assert.Equal(DragDropEffects.None, Geraet.Ergebnis(g.Fenster.ZieheHinausAsync(daten, DragDropEffects.Copy)));
         Assert.Equal(["text/plain"], AndroidZiehen.MimeTypen(AndroidZiehen.Eintraege(daten)));
     }
 

@@ -49,6 +49,13 @@ sealed class Geraet : IDisposable
     public WellavikFlaeche Flaeche => Aktivitaet.H.Flaeche;
     public void Leerlauf() => Android.WaitForIdleSync();
 
+    /// <summary>Das Ergebnis einer Aufgabe, die schon fertig sein muss: ein Test wartet nie.</summary>
+    public static T Ergebnis<T>(Task<T> aufgabe)
+    {
+        Assert.True(aufgabe.IsCompleted, "Die Aufgabe ist nicht fertig.");
+        return aufgabe.Result;
+    }
+
     public static MotionEvent Zeiger(MotionEventActions aktion, MotionEventToolType werkzeug, MotionEventButtonState knoepfe,
         params (int Id, float X, float Y)[] zeiger) =>
         MotionEvent.Obtain(0, 0, aktion, zeiger.Length,
