@@ -85,11 +85,11 @@ internal sealed class AndroidEingabe
     public void Bewegung(int aktion, ReadOnlySpan<Zeigerdaten> zeiger, int knopfZustand, int meta,
         float vertikal, float horizontal, double skalierung, long zeit, Action<EingabeEreignis> ziel)
     {
-        int index = (aktion >> 8) & 0xFF;
+        int maskiert = aktion & 0xFF, index = (aktion >> 8) & 0xFF;
         if (zeiger.IsEmpty) return;
         var mod = Modifikatoren(meta);
         var erster = zeiger[0];
-        switch (aktion & 0xFF)
+        switch (maskiert)
         {
             case AktionAb or AktionZeigerAb when index < zeiger.Length:
                 Melde(EingabeArt.ZeigerAb, zeiger[index], true, knopfZustand, mod, skalierung, zeit, ziel);
@@ -98,18 +98,18 @@ internal sealed class AndroidEingabe
                 Melde(EingabeArt.ZeigerAuf, zeiger[index], false, knopfZustand, mod, skalierung, zeit, ziel);
                 break;
             case AktionBewegt or AktionAbbruch:
-                var art = (aktion & 0xFF) == AktionBewegt ? EingabeArt.ZeigerBewegt : EingabeArt.ZeigerAbbruch;
+                var art = maskiert == AktionBewegt ? EingabeArt.ZeigerBewegt : EingabeArt.ZeigerAbbruch;
                 foreach (var z in zeiger) Melde(art, z, art == EingabeArt.ZeigerBewegt, knopfZustand, mod, skalierung, zeit, ziel);
                 break;
             case AktionSchweben or AktionSchwebenEin or AktionSchwebenAus:
-                Melde((aktion & 0xFF) switch { AktionSchwebenEin => EingabeArt.ZeigerEin, AktionSchwebenAus => EingabeArt.ZeigerAus, _ => EingabeArt.ZeigerBewegt },
+                Melde(maskiert switch { AktionSchwebenEin => EingabeArt.ZeigerEin, AktionSchwebenAus => EingabeArt.ZeigerAus, _ => EingabeArt.ZeigerBewegt },
                     erster, false, knopfZustand, mod, skalierung, zeit, ziel);
                 break;
             case AktionRollen:
                 Melde(EingabeArt.Rad, erster, false, knopfZustand, mod, skalierung, zeit, e => ziel(e with { Rad = new Point(horizontal, vertikal) }));
                 break;
             case AktionTasteAb or AktionTasteAuf when erster.Werkzeug == WerkzeugMaus:
-                Melde((aktion & 0xFF) == AktionTasteAb ? EingabeArt.ZeigerAb : EingabeArt.ZeigerAuf, erster, true, knopfZustand, mod, skalierung, zeit, ziel);
+                Melde(maskiert == AktionTasteAb ? EingabeArt.ZeigerAb : EingabeArt.ZeigerAuf, erster, true, knopfZustand, mod, skalierung, zeit, ziel);
                 break;
         }
     }
