@@ -15,7 +15,6 @@ public class AccessibilityNodeProvider : Java.Lang.Object
 public class AccessibilityNodeInfo : Java.Lang.Object
 {
     readonly List<int> _kinder = [];
-    Android.Graphics.Rect _grenzen = new();
 
     public static AccessibilityNodeInfo Obtain(View source) => new();
     public static AccessibilityNodeInfo Obtain(View root, int virtualDescendantId) => new();
@@ -41,19 +40,15 @@ public class AccessibilityNodeInfo : Java.Lang.Object
     public AccessibilityLiveRegion LiveRegion { get; set; }
     public IList<AccessibilityAction> ActionList { get; } = new List<AccessibilityAction>();
     public int ChildCount => _kinder.Count;
-    public int TextSelectionStart { get; private set; } = -1;
-    public int TextSelectionEnd { get; private set; } = -1;
 
     public void AddChild(View root, int virtualDescendantId) => _kinder.Add(virtualDescendantId);
     public void AddAction(AccessibilityAction? action) { if (action is not null) ActionList.Add(action); }
     public void SetCollectionInfo(CollectionInfo? collectionInfo) { }
     public void SetCollectionItemInfo(CollectionItemInfo? collectionItemInfo) { }
     public void SetRangeInfo(RangeInfo? rangeInfo) { }
-    public void SetTextSelection(int start, int end) => (TextSelectionStart, TextSelectionEnd) = (start, end);
+    public void SetTextSelection(int start, int end) { }
     public void SetParent(View root, int virtualDescendantId) { }
-    public void SetBoundsInScreen(Android.Graphics.Rect? bounds) => _grenzen = bounds ?? new();
-    public void GetBoundsInScreen(Android.Graphics.Rect outBounds) =>
-        (outBounds.Left, outBounds.Top, outBounds.Right, outBounds.Bottom) = (_grenzen.Left, _grenzen.Top, _grenzen.Right, _grenzen.Bottom);
+    public void SetBoundsInScreen(Android.Graphics.Rect? bounds) { }
 
     public class AccessibilityAction(int actionId, string? label) : Java.Lang.Object
     {

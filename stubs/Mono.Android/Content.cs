@@ -56,8 +56,6 @@ namespace Android.Content
         public Intent PutExtra(string name, string[]? value) { _extras[name] = value!; return this; }
         public Intent PutExtra(string name, bool value) { _extras[name] = value; return this; }
         public Intent PutExtra(string name, string? value) { _extras[name] = value!; return this; }
-        public string[]? GetStringArrayExtra(string name) => _extras.GetValueOrDefault(name) as string[];
-        public bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetValueOrDefault(name) is bool b ? b : defaultValue;
         public string? GetStringExtra(string name) => _extras.GetValueOrDefault(name) as string;
     }
 
@@ -92,11 +90,12 @@ namespace Android.Content
         public ClipData? PrimaryClip { get; set; }
     }
 
-    public class ClipDescription(string? label, string[] mimeTypes) : Java.Lang.Object
+    public class ClipDescription : Java.Lang.Object
     {
-        public string? Label => label;
-        public int MimeTypeCount => mimeTypes.Length;
-        public string? GetMimeType(int index) => mimeTypes[index];
+        readonly string[] _typen;
+        public ClipDescription(string? label, string[] mimeTypes) => _typen = mimeTypes;
+        public int MimeTypeCount => _typen.Length;
+        public string? GetMimeType(int index) => _typen[index];
     }
 
     public class ClipData : Java.Lang.Object

@@ -112,22 +112,16 @@ public abstract class PrintDocumentAdapter : Java.Lang.Object
 
 public class PrintDocumentInfo : Java.Lang.Object
 {
-    PrintDocumentInfo(string name, int seiten) => (Name, PageCount) = (name, seiten);
-
-    public string Name { get; }
-    public int PageCount { get; }
-
-    public class Builder(string name) : Java.Lang.Object
+    public class Builder : Java.Lang.Object
     {
-        int _seiten = -1;
-        public Builder SetPageCount(int pageCount) { _seiten = pageCount; return this; }
-        public PrintDocumentInfo Build() => new(name, _seiten);
+        public Builder(string name) { }
+        public Builder SetPageCount(int pageCount) => this;
+        public PrintDocumentInfo Build() => new();
     }
 }
 
-public class PageRange(int start, int end) : Java.Lang.Object
+public class PageRange : Java.Lang.Object
 {
+    public PageRange(int start, int end) { }
     public static PageRange AllPages { get; } = new(0, int.MaxValue);
-    public int Start => start;
-    public int End => end;
 }

@@ -383,7 +383,7 @@ namespace Android.Views
 
     public enum KeyEventActions { Down = 0, Up = 1 }
 
-    public enum Keycode { Back = 4, Num0 = 7, A = 29, Space = 62, Enter = 66, Del = 67 }
+    public enum Keycode { Back = 4, A = 29 }
 
     public sealed class KeyEvent : Java.Lang.Object
     {
