@@ -2,7 +2,7 @@ namespace Wellavik.UI.Automation;
 
 public enum AutomationRolle
 {
-    Gruppe, Fenster, Schaltflaeche, UmschaltKnopf, Kontrollkaestchen, Umschaltflaeche, Optionsknopf, Texteingabe, Zahlenfeld,
+    Fenster, Schaltflaeche, UmschaltKnopf, Kontrollkaestchen, Umschaltflaeche, Optionsknopf, Texteingabe, Zahlenfeld,
     Kennwortfeld, Textanzeige, Beschriftung, Liste, Baum, Menue, Bildlaufleiste, Regler, Fortschrittsleiste, Bild,
     Dropdownliste, Registerkarte, Bildlaufbereich, Tabelle, Tabellenzeile, Tabellenzelle, Spaltenkopf, Verweis,
     Bereichsregler, TerminKalender, TerminDropdownpfeil, TerminSchaltflaeche, ZahlenschieberFeld, Optionsgruppe, Werkzeugleiste,
@@ -12,4 +12,4 @@ public enum AutomationLiveSetting { Off, Polite, Assertive }
 
 public enum ExpandCollapseState { Collapsed, Expanded, LeafNode }
 
-public enum ToggleState { Off, On, Indeterminate }
+public enum ToggleState { Off, On }

@@ -11,12 +11,7 @@ public readonly record struct PixelRechteck(int X, int Y, int Breite, int Hoehe)
 /// <summary>Ein gerendertes Bild: Zeile für Zeile, je Bildpunkt <c>0xAARRGGBB</c> (vormultipliziert).</summary>
 public sealed class PixelFlaeche
 {
-    public PixelFlaeche(int breite, int hoehe)
-    {
-        ArgumentOutOfRangeException.ThrowIfNegative(breite);
-        ArgumentOutOfRangeException.ThrowIfNegative(hoehe);
-        (Breite, Hoehe, Pixel) = (breite, hoehe, new uint[breite * hoehe]);
-    }
+    public PixelFlaeche(int breite, int hoehe) => (Breite, Hoehe, Pixel) = (breite, hoehe, new uint[breite * hoehe]);
 
     public int Breite { get; }
     public int Hoehe { get; }
