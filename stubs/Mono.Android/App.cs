@@ -43,7 +43,7 @@ public class Activity : Context
         var m = Resources!.DisplayMetrics!;
         view.Haenge(m.WidthPixels, m.HeightPixels);
         Window!.SendeEinzuege();
-        if (_stufe == Stufe.Fortgesetzt) (view as SurfaceView)?.ZeigeSurface(m.WidthPixels, m.HeightPixels);
+        if (_stufe == Stufe.Fortgesetzt) (view as SurfaceView)?.ZeigeSurface();
     }
 
     internal View? Inhalt => _inhalt;
@@ -91,8 +91,7 @@ public class Activity : Context
     {
         OnResume();
         _stufe = Stufe.Fortgesetzt;
-        var m = Resources!.DisplayMetrics!;
-        (_inhalt as SurfaceView)?.ZeigeSurface(m.WidthPixels, m.HeightPixels);
+        (_inhalt as SurfaceView)?.ZeigeSurface();
     }
 
     internal void PerformPause() { OnPause(); _stufe = Stufe.Gestartet; }

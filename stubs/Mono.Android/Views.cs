@@ -97,7 +97,7 @@ namespace Android.Views
         Surface? Surface { get; }
     }
 
-    /// <summary>Its Surface exists while the activity is resumed and the view attached.</summary>
+    /// <summary>Its Surface, of the view's size, exists while the activity is resumed and the view attached.</summary>
     public class SurfaceView : View
     {
         readonly Halter _halter = new();
@@ -106,12 +106,12 @@ namespace Android.Views
 
         public ISurfaceHolder? Holder => _halter;
 
-        internal void ZeigeSurface(int breite, int hoehe) => Looper.MainLooper!.Stelle(() =>
+        internal void ZeigeSurface() => Looper.MainLooper!.Stelle(() =>
         {
             if (_halter.Surface is not null || Parent is null) return;
-            _halter.Surface = new Surface(breite, hoehe);
+            _halter.Surface = new Surface(Width, Height);
             foreach (var r in _halter.Rueckrufe.ToArray()) r.SurfaceCreated(_halter);
-            foreach (var r in _halter.Rueckrufe.ToArray()) r.SurfaceChanged(_halter, Android.Graphics.Format.Rgba8888, breite, hoehe);
+            foreach (var r in _halter.Rueckrufe.ToArray()) r.SurfaceChanged(_halter, Android.Graphics.Format.Rgba8888, Width, Height);
         });
 
         internal void VerbirgSurface()
