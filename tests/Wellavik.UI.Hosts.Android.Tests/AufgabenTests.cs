@@ -138,50 +138,35 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J7_Lebenszyklus_Speicherdruck_und_ein_gesicherter_Stand_ueber_die_Neuerzeugung()
+    public void J7_Lebenszyklus_Verbergen_Speicherdruck_und_ein_gesicherter_Stand_ueber_die_Neuerzeugung()
     {
         var phasen = new List<Lebensphase>();
         var druck = new List<Speicherdruck>();
         var gesichert = new Bundle();
-        using (var g = new Geraet())
-        {
-            var a = g.Aktivitaet;
-            var zyklus = a.H.Lebenszyklus;
-            zyklus.Sichern = () => [1, 2, 3];
-            zyklus.PhaseGeaendert += phasen.Add;
-            zyklus.Speicher += druck.Add;
-            g.Android.CallActivityOnPause(a);
-            g.Android.CallActivityOnStop(a);
-            g.Android.CallActivityOnSaveInstanceState(a, gesichert);
-            a.OnTrimMemory(TrimMemory.UiHidden);
-            a.OnTrimMemory(TrimMemory.Moderate);
-            a.OnLowMemory();
-            g.Android.CallActivityOnStart(a);
-            g.Android.CallActivityOnResume(a);
-            g.Leerlauf();
-        }
-        Assert.Equal([Lebensphase.Im_Hintergrund, Lebensphase.Versteckt, Lebensphase.Im_Hintergrund, Lebensphase.Aktiv, Lebensphase.Beendet], phasen);
-        Assert.Equal([Speicherdruck.Maessig, Speicherdruck.Knapp], druck);
-        using var neu = new Geraet(gesichert);
-        Assert.Equal([1, 2, 3], neu.Aktivitaet.H.Lebenszyklus.Wiederhergestellt);
-    }
-
-    [Fact]
-    public void J7_Fenster_hoeren_Verbergen_Speicherdruck_Sichtbarwerden_und_Schliessen()
-    {
         var g = new Geraet();
         var a = g.Aktivitaet;
+        var zyklus = a.H.Lebenszyklus;
+        zyklus.Sichern = () => [1, 2, 3];
+        zyklus.PhaseGeaendert += phasen.Add;
+        zyklus.Speicher += druck.Add;
         a.Aenderungen.Clear();
         g.Android.CallActivityOnPause(a);
         g.Android.CallActivityOnStop(a);
+        g.Android.CallActivityOnSaveInstanceState(a, gesichert);
+        a.OnTrimMemory(TrimMemory.UiHidden);
+        a.OnTrimMemory(TrimMemory.Moderate);
         a.OnLowMemory();
         g.Android.CallActivityOnStart(a);
         g.Android.CallActivityOnResume(a);
         g.Leerlauf();
         g.Dispose();
-        Assert.Equal([FensterAenderungsArt.Verborgen, FensterAenderungsArt.Speicherdruck, FensterAenderungsArt.Sichtbar],
+        Assert.Equal([Lebensphase.Im_Hintergrund, Lebensphase.Versteckt, Lebensphase.Im_Hintergrund, Lebensphase.Aktiv, Lebensphase.Beendet], phasen);
+        Assert.Equal([Speicherdruck.Maessig, Speicherdruck.Knapp], druck);
+        Assert.Equal([FensterAenderungsArt.Verborgen, FensterAenderungsArt.Speicherdruck, FensterAenderungsArt.Speicherdruck, FensterAenderungsArt.Sichtbar],
             a.Aenderungen.Where(x => x is FensterAenderungsArt.Verborgen or FensterAenderungsArt.Speicherdruck or FensterAenderungsArt.Sichtbar));
         Assert.Equal(FensterAenderungsArt.Geschlossen, a.Aenderungen[^1]);
+        using var neu = new Geraet(gesichert);
+        Assert.Equal([1, 2, 3], neu.Aktivitaet.H.Lebenszyklus.Wiederhergestellt);
     }
 
     [Fact]
