@@ -339,14 +339,14 @@ public sealed class AndroidFenster
             return true;
         }
         if (_geschlossen) return false;
+        // Betreten und Verlassen tragen keine Lage: es gilt die zuletzt bekannte.
+        if (aktion is AndroidZiehen.AktionBegonnen or AndroidZiehen.AktionLage or AndroidZiehen.AktionAbgelegt) _ziehlage = new Point(e.GetX() / dichte, e.GetY() / dichte);
         if (aktion == AndroidZiehen.AktionBegonnen)
         {
             _vorschau = AndroidZiehen.Vorschau(Typen(e.ClipDescription));
             return _ablageziel is not null || _hinaus is not null;
         }
         if (_ablageziel is not { } ziel || AndroidZiehen.Art(aktion) is not { } art) return false;
-        // Das Betreten trägt keine Lage: es gilt die zuletzt bekannte.
-        if (aktion != AndroidZiehen.AktionBetreten) _ziehlage = new Point(e.GetX() / dichte, e.GetY() / dichte);
         if (art != EingabeArt.Ablegen)
         {
             ziel.Ziehe(art, _ziehlage, _vorschau ?? new DataObject());

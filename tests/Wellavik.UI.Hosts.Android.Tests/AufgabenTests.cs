@@ -325,12 +325,14 @@ public class AufgabenTests
         var clip = new ClipData(beschreibung, new ClipData.Item("hallo"));
         clip.AddItem(new ClipData.Item(AUri.Parse("content://dokumente/bild.png")));
         clip.AddItem(new ClipData.Item(AUri.Parse("https://wellavik.example/")));
-        Assert.True(g.Flaeche.DispatchDragEvent(DragEvent.Obtain(DragAction.Started, 0, 0, null, beschreibung, null, false)));
-        g.Flaeche.DispatchDragEvent(DragEvent.Obtain(DragAction.Location, 200, 100, null, beschreibung, null, false));
+        // Betreten und Verlassen tragen wie auf Android die Lage 0, 0.
+        Assert.True(g.Flaeche.DispatchDragEvent(DragEvent.Obtain(DragAction.Started, 410, 620, null, beschreibung, null, false)));
+        foreach (var (aktion, x, y) in new[] { (DragAction.Entered, 0, 0), (DragAction.Location, 600, 200), (DragAction.Exited, 0, 0) })
+            g.Flaeche.DispatchDragEvent(DragEvent.Obtain(aktion, x, y, null, beschreibung, null, false));
         Assert.True(g.Flaeche.DispatchDragEvent(DragEvent.Obtain(DragAction.Drop, 202, 104, null, beschreibung, clip, false)));
-        Assert.Equal([(EingabeArt.ZiehenLage, new Point(100, 50)), (EingabeArt.Ablegen, new Point(101, 52))], angekommen.Select(a => (a.Art, a.Lage)));
+        Assert.Equal([(EingabeArt.ZiehenLage, new Point(205, 310)), (EingabeArt.ZiehenLage, new Point(300, 100)), (EingabeArt.ZiehenAus, new Point(300, 100)), (EingabeArt.Ablegen, new Point(101, 52))], angekommen.Select(a => (a.Art, a.Lage)));
         Assert.Equal("", angekommen[0].Daten.GetText());
-        var daten = angekommen[1].Daten;
+        var daten = angekommen[3].Daten;
         Assert.Equal("hallo", daten.GetText());
         Assert.Equal("bild.png", Assert.Single(daten.GetDateien()!).Name);
         Assert.Equal("https://wellavik.example/", Assert.Single(daten.GetAdressen()).ToString());
