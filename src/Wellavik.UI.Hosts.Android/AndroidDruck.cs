@@ -48,7 +48,7 @@ internal sealed class AndroidDruck(WellavikActivity aktivitaet)
                 {
                     var flaeche = seiten[i];
                     var seite = pdf.StartPage(new global::Android.Graphics.Pdf.PdfDocument.PageInfo.Builder(breite, hoehe, i + 1).Create());
-                    var bild = global::Android.Graphics.Bitmap.CreateBitmap(Array.ConvertAll(flaeche.Pixel, p => (int)p),
+                    var bild = global::Android.Graphics.Bitmap.CreateBitmap(Array.ConvertAll(flaeche.Pixel, Gerade),
                         flaeche.Breite, flaeche.Hoehe, global::Android.Graphics.Bitmap.Config.Argb8888);
                     seite.Canvas.DrawBitmap(bild, null, new global::Android.Graphics.Rect(0, 0, breite, hoehe), null);
                     pdf.FinishPage(seite);
@@ -63,6 +63,17 @@ internal sealed class AndroidDruck(WellavikActivity aktivitaet)
                 rueckruf?.OnWriteFailed(e.Message);
                 fertig.TrySetException(e);
             }
+        }
+
+        /// <summary>Ohne geschriebene Seiten, etwa wenn der Nutzer den Druckdialog verlässt, endet der Auftrag mit <see langword="false"/>.</summary>
+        public override void OnFinish() => fertig.TrySetResult(false);
+
+        /// <summary>Ein vormultiplizierter Bildpunkt als gerade ARGB-Farbe, wie Android sie für ein Bitmap nimmt.</summary>
+        static int Gerade(uint p)
+        {
+            uint a = p >> 24;
+            uint Kanal(int schiebe) => a == 0 ? 0 : (p >> schiebe & 0xFF) * 255 / a << schiebe;
+            return (int)(a << 24 | Kanal(16) | Kanal(8) | Kanal(0));
         }
     }
 }

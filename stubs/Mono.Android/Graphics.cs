@@ -114,11 +114,16 @@ namespace Android.Graphics.Pdf
             pdf.CopyTo(output);
         }
 
+        /// <summary>The bitmap as an RGB image, drawn with its alpha over the white page.</summary>
         static byte[] Bild(Bitmap b)
         {
             var rgb = new byte[b.Width * b.Height * 3];
             for (int i = 0; i < b.Width * b.Height; i++)
-                (rgb[3 * i], rgb[3 * i + 1], rgb[3 * i + 2]) = ((byte)(b.Pixel[i] >> 16), (byte)(b.Pixel[i] >> 8), (byte)b.Pixel[i]);
+            {
+                int p = b.Pixel[i], a = p >>> 24;
+                byte Weiss(int kanal) => (byte)(((p >> kanal & 0xFF) * a + 255 * (255 - a) + 127) / 255);
+                (rgb[3 * i], rgb[3 * i + 1], rgb[3 * i + 2]) = (Weiss(16), Weiss(8), Weiss(0));
+            }
             var gepackt = new MemoryStream();
             using (var z = new ZLibStream(gepackt, CompressionLevel.Fastest, true)) z.Write(rgb);
             return Strom($"/Type /XObject /Subtype /Image /Width {b.Width} /Height {b.Height} /ColorSpace /DeviceRGB /BitsPerComponent 8 /Filter /FlateDecode ", gepackt.ToArray());

@@ -11,7 +11,7 @@ public class PrintManager : Java.Lang.Object
 
     public IList<PrintJob> PrintJobs { get; } = new List<PrintJob>();
 
-    /// <summary>Lays the document out and writes all its pages, on the looper, as the print dialog would.</summary>
+    /// <summary>Lays the document out, writes all its pages and finishes, on the looper, as the print dialog would.</summary>
     public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes? attributes)
     {
         var auftrag = new PrintJob(new PrintJobInfo(printJobName, attributes),
@@ -30,7 +30,7 @@ public class PrintManager : Java.Lang.Object
                     ziel.Close();
                     auftrag.IsCompleted = fertig;
                     auftrag.IsFailed = !fertig;
-                    documentAdapter.OnFinish();
+                    Looper.MainLooper.Stelle(documentAdapter.OnFinish);   // as on Android, in a later message
                 }));
             }, () => { auftrag.IsFailed = true; documentAdapter.OnFinish(); }), null);
         });

@@ -1,3 +1,5 @@
+using System.IO.Compression;
+using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
@@ -272,13 +274,22 @@ public class AufgabenTests
         IDruckdienst druck = g.Fenster;
         Assert.True(druck.KannDrucken);
         var seite = new PixelFlaeche(2, 2);
+        seite.Pixel[0] = 0x80800000;   // halb durchsichtiges Rot, vormultipliziert; die übrigen durchsichtig
         var fertig = druck.DruckeAsync(new Druckauftrag("Bericht", new Seiteneinrichtung(new Papierformat("A4", 210, 297), Quer: true), [seite, seite]), default);
         g.Leerlauf();
         Assert.True(Geraet.Ergebnis(fertig));
         var auftrag = ((PrintManager)g.Aktivitaet.GetSystemService(Context.PrintService)!).PrintJobs[^1];
         var blatt = auftrag.Info.Attributes!.GetMediaSize()!;
         Assert.Equal(("Bericht", "ISO_A4", 11693, 8268), (auftrag.Info.Label, blatt.Id, blatt.WidthMils, blatt.HeightMils));
-        Assert.Equal(2, Regex.Count(File.ReadAllText(auftrag.Datei), "/Type /Page "));
+        var pdf = File.ReadAllBytes(auftrag.Datei);
+        var text = Encoding.Latin1.GetString(pdf);
+        Assert.Equal(2, Regex.Count(text, "/Type /Page "));
+        // Auf weißem Papier: das halbe Rot hell, das Durchsichtige weiß.
+        var bild = Regex.Match(text, @"/Subtype /Image .*?/Length (\d+) >>\nstream\n");
+        using var z = new ZLibStream(new MemoryStream(pdf, bild.Index + bild.Length, int.Parse(bild.Groups[1].Value)), CompressionMode.Decompress);
+        var rgb = new byte[6];
+        z.ReadExactly(rgb);
+        Assert.Equal([0xFF, 0x7F, 0x7F, 0xFF, 0xFF, 0xFF], rgb);
     }
 
     [Fact]
