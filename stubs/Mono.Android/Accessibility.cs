@@ -15,9 +15,18 @@ public class AccessibilityNodeProvider : Java.Lang.Object
 public class AccessibilityNodeInfo : Java.Lang.Object
 {
     readonly List<int> _kinder = [];
+    (int Links, int Oben, int Rechts, int Unten) _grenzen;
+    RangeInfo? _bereich;
+    CollectionInfo? _sammlung;
+    CollectionItemInfo? _element;
 
     public static AccessibilityNodeInfo Obtain(View source) => new();
-    public static AccessibilityNodeInfo Obtain(View root, int virtualDescendantId) => new();
+    public static AccessibilityNodeInfo Obtain(View root, int virtualDescendantId) => new() { Quelle = virtualDescendantId };
+
+    /// <summary>Stand-in: the virtual id the node was obtained for; <see cref="View.NoId"/> for the view itself.</summary>
+    public int Quelle { get; private init; } = View.NoId;
+    /// <summary>Stand-in: the virtual id given to SetParent.</summary>
+    public int Eltern { get; private set; } = View.NoId;
 
     public string? PaneTitle { get; set; }
     public string? PackageName { get; set; }
@@ -40,15 +49,21 @@ public class AccessibilityNodeInfo : Java.Lang.Object
     public AccessibilityLiveRegion LiveRegion { get; set; }
     public IList<AccessibilityAction> ActionList { get; } = new List<AccessibilityAction>();
     public int ChildCount => _kinder.Count;
+    public int TextSelectionStart { get; private set; } = -1;
+    public int TextSelectionEnd { get; private set; } = -1;
 
     public void AddChild(View root, int virtualDescendantId) => _kinder.Add(virtualDescendantId);
     public void AddAction(AccessibilityAction? action) { if (action is not null) ActionList.Add(action); }
-    public void SetCollectionInfo(CollectionInfo? collectionInfo) { }
-    public void SetCollectionItemInfo(CollectionItemInfo? collectionItemInfo) { }
-    public void SetRangeInfo(RangeInfo? rangeInfo) { }
-    public void SetTextSelection(int start, int end) { }
-    public void SetParent(View root, int virtualDescendantId) { }
-    public void SetBoundsInScreen(Android.Graphics.Rect? bounds) { }
+    public void SetCollectionInfo(CollectionInfo? collectionInfo) => _sammlung = collectionInfo;
+    public CollectionInfo? GetCollectionInfo() => _sammlung;
+    public void SetCollectionItemInfo(CollectionItemInfo? collectionItemInfo) => _element = collectionItemInfo;
+    public CollectionItemInfo? GetCollectionItemInfo() => _element;
+    public void SetRangeInfo(RangeInfo? rangeInfo) => _bereich = rangeInfo;
+    public RangeInfo? GetRangeInfo() => _bereich;
+    public void SetTextSelection(int start, int end) => (TextSelectionStart, TextSelectionEnd) = (start, end);
+    public void SetParent(View root, int virtualDescendantId) => Eltern = virtualDescendantId;
+    public void SetBoundsInScreen(Android.Graphics.Rect? bounds) => _grenzen = bounds is null ? default : (bounds.Left, bounds.Top, bounds.Right, bounds.Bottom);
+    public void GetBoundsInScreen(Android.Graphics.Rect outBounds) => (outBounds.Left, outBounds.Top, outBounds.Right, outBounds.Bottom) = _grenzen;
 
     public class AccessibilityAction(int actionId, string? label) : Java.Lang.Object
     {
@@ -57,19 +72,25 @@ public class AccessibilityNodeInfo : Java.Lang.Object
         public string? Label => label;
     }
 
-    public class CollectionInfo : Java.Lang.Object
+    public class CollectionInfo(int rowCount, int columnCount) : Java.Lang.Object
     {
-        public static CollectionInfo? Obtain(int rowCount, int columnCount, bool hierarchical, SelectionMode selectionMode) => new();
+        public static CollectionInfo? Obtain(int rowCount, int columnCount, bool hierarchical, SelectionMode selectionMode) => new(rowCount, columnCount);
+        public int RowCount => rowCount;
+        public int ColumnCount => columnCount;
     }
 
-    public class CollectionItemInfo : Java.Lang.Object
+    public class CollectionItemInfo(int rowIndex) : Java.Lang.Object
     {
-        public static CollectionItemInfo? Obtain(int rowIndex, int rowSpan, int columnIndex, int columnSpan, bool heading, bool selected) => new();
+        public static CollectionItemInfo? Obtain(int rowIndex, int rowSpan, int columnIndex, int columnSpan, bool heading, bool selected) => new(rowIndex);
+        public int RowIndex => rowIndex;
     }
 
-    public class RangeInfo : Java.Lang.Object
+    public class RangeInfo(float min, float max, float current) : Java.Lang.Object
     {
-        public static RangeInfo? Obtain(RangeType type, float min, float max, float current) => new();
+        public static RangeInfo? Obtain(RangeType type, float min, float max, float current) => new(min, max, current);
+        public float Min => min;
+        public float Max => max;
+        public float Current => current;
     }
 }
 

@@ -13,10 +13,11 @@ namespace Android.Graphics
 
     public class Rect(int left, int top, int right, int bottom) : Java.Lang.Object
     {
-        public int Left => left;
-        public int Top => top;
-        public int Right => right;
-        public int Bottom => bottom;
+        public Rect() : this(0, 0, 0, 0) { }
+        public int Left { get; set; } = left;
+        public int Top { get; set; } = top;
+        public int Right { get; set; } = right;
+        public int Bottom { get; set; } = bottom;
     }
 
     public sealed class Insets(int left, int top, int right, int bottom) : Java.Lang.Object

@@ -298,8 +298,12 @@ public class AufgabenTests
         using var g = new Geraet();
         var manager = (AccessibilityManager)g.Aktivitaet.GetSystemService(Context.AccessibilityService)!;
         var aufgerufen = new List<(int, BarriereAktion)>();
-        var stand = new BarriereStand([new BarriereKnoten(0, 0, AutomationRolle.Fenster, "Start") { Kinder = [1] },
-            new BarriereKnoten(1, 0, AutomationRolle.Schaltflaeche, "OK") { Muster = BarriereMuster.Aufruf, Rechteck = new Rect(10, 10, 100, 40) }], 0, -5);
+        var stand = new BarriereStand([new BarriereKnoten(0, 0, AutomationRolle.Fenster, "Start") { Kinder = [1, 2, 4] },
+            new BarriereKnoten(1, 0, AutomationRolle.Schaltflaeche, "OK") { Muster = BarriereMuster.Aufruf, Rechteck = new Rect(10, 10, 100, 40) },
+            new BarriereKnoten(2, 0, AutomationRolle.Liste, "Werte") { Muster = BarriereMuster.Rastermuster, ZeilenAnzahl = 3, Kinder = [3] },
+            new BarriereKnoten(3, 2, AutomationRolle.Regler, "Lautstärke") { Muster = BarriereMuster.Bereichsmuster | BarriereMuster.Rasterelement, Zeile = 1,
+                Bereich = new BarriereBereich(0, 10, 4, false), Rechteck = new Rect(10, 60, 200, 20) },
+            new BarriereKnoten(4, 0, AutomationRolle.Texteingabe, "Name") { Muster = BarriereMuster.Textbearbeitung, Wert = "Hallo", Text = new BarriereTextauswahl(1, 3) }], 0, -5);
         var baum = new Barrierebaum(() => stand, (id, aktion, _, _, _) => { aufgerufen.Add((id, aktion)); return true; });
         g.Fenster.SetzeBarriere(baum);
         var anbieter = g.Flaeche.AccessibilityNodeProvider!;
@@ -307,9 +311,19 @@ public class AufgabenTests
         manager.Schalte(true, erkunden: true);
         try
         {
-            Assert.Equal(1, anbieter.CreateAccessibilityNodeInfo(View.NoId)!.ChildCount);
+            Assert.Equal(3, anbieter.CreateAccessibilityNodeInfo(View.NoId)!.ChildCount);
             var knopf = anbieter.CreateAccessibilityNodeInfo(1)!;
             Assert.Equal(("android.widget.Button", "OK"), (knopf.ClassName, knopf.ContentDescriptionFormatted?.ToString()));
+            // Der Regler in Bildpunkten bei Dichte 2, in seiner Liste, mit Bereich und Zeile; das Textfeld mit seiner Auswahl.
+            var regler = anbieter.CreateAccessibilityNodeInfo(3)!;
+            var grenzen = new global::Android.Graphics.Rect();
+            regler.GetBoundsInScreen(grenzen);
+            Assert.Equal((20, 120, 420, 160), (grenzen.Left, grenzen.Top, grenzen.Right, grenzen.Bottom));
+            Assert.Equal((3, 2, 0f, 10f, 4f, 1), (regler.Quelle, regler.Eltern, regler.GetRangeInfo()!.Min, regler.GetRangeInfo()!.Max, regler.GetRangeInfo()!.Current, regler.GetCollectionItemInfo()!.RowIndex));
+            var liste = anbieter.CreateAccessibilityNodeInfo(2)!.GetCollectionInfo()!;
+            Assert.Equal((3, 1), (liste.RowCount, liste.ColumnCount));
+            var feld = anbieter.CreateAccessibilityNodeInfo(4)!;
+            Assert.Equal((1, 4), (feld.TextSelectionStart, feld.TextSelectionEnd));
             Assert.True(anbieter.PerformAction(1, global::Android.Views.Accessibility.Action.Click, null));
             g.Flaeche.DispatchGenericMotionEvent(Geraet.Zeiger(MotionEventActions.HoverMove, Werkzeug.Finger, 0, (0, 40, 40)));
             baum.Melde(stand, [new BarriereEreignis(BarriereEreignisArt.Ankuendigung, 0, 0, "Gespeichert")]);
