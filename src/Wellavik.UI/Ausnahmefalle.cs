@@ -3,9 +3,6 @@ using System.Runtime.ExceptionServices;
 
 namespace Wellavik.UI;
 
-/// <summary>Ein Rand in geräteunabhängigen Pixeln.</summary>
-public readonly record struct Thickness(double Left, double Top, double Right, double Bottom);
-
 /// <summary>
 /// Fehler, die nicht dort aufschlagen dürfen, wo sie entstehen (etwa in einem Rückruf der Plattform):
 /// gemerkt, und im UI-Thread wieder geworfen.

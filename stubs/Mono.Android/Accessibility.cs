@@ -65,11 +65,11 @@ public class AccessibilityNodeInfo : Java.Lang.Object
     public void SetBoundsInScreen(Android.Graphics.Rect? bounds) => _grenzen = bounds is null ? default : (bounds.Left, bounds.Top, bounds.Right, bounds.Bottom);
     public void GetBoundsInScreen(Android.Graphics.Rect outBounds) => (outBounds.Left, outBounds.Top, outBounds.Right, outBounds.Bottom) = _grenzen;
 
-    public class AccessibilityAction(int actionId, string? label) : Java.Lang.Object
+    public class AccessibilityAction : Java.Lang.Object
     {
+        public AccessibilityAction(int actionId, string? label) => Id = actionId;
         public static AccessibilityAction? ActionSetProgress { get; } = new(0x0102003d, null);
-        public int Id => actionId;
-        public string? Label => label;
+        public int Id { get; }
     }
 
     public class CollectionInfo(int rowCount, int columnCount) : Java.Lang.Object
@@ -142,26 +142,16 @@ public class AccessibilityManager : Java.Lang.Object
     }
 }
 
-public enum Action
-{
-    Focus = 0x1, ClearFocus = 0x2, Select = 0x4, ClearSelection = 0x8, Click = 0x10, AccessibilityFocus = 0x40,
-    ClearAccessibilityFocus = 0x80, ScrollForward = 0x1000, ScrollBackward = 0x2000, SetSelection = 0x20000,
-    Expand = 0x40000, Collapse = 0x80000, SetText = 0x200000,
-}
+public enum Action { Click = 0x10 }
 
 [Flags]
-public enum EventTypes
-{
-    ViewClicked = 0x1, ViewSelected = 0x4, ViewFocused = 0x8, WindowStateChanged = 0x20, ViewHoverEnter = 0x80,
-    ViewHoverExit = 0x100, WindowContentChanged = 0x800, ViewScrolled = 0x1000, ViewTextSelectionChanged = 0x2000,
-    Announcement = 0x4000, ViewAccessibilityFocused = 0x8000, ViewAccessibilityFocusCleared = 0x10000,
-}
+public enum EventTypes { ViewClicked = 0x1, ViewHoverEnter = 0x80, Announcement = 0x4000 }
 
 [Flags]
-public enum ContentChangeTypes { Undefined = 0, Subtree = 0x1, Text = 0x2, ContentDescription = 0x4, PaneAppeared = 0x10, StateDescription = 0x40 }
+public enum ContentChangeTypes { }
 
-public enum SelectionMode { None = 0, Single = 1, Multiple = 2 }
+public enum SelectionMode { }
 
-public enum RangeType { Int = 0, Float = 1, Percent = 2 }
+public enum RangeType { Float = 1 }
 
-public enum NodeFocus { Input = 1, Accessibility = 2 }
+public enum NodeFocus { Accessibility = 2 }

@@ -6,7 +6,7 @@ using Android.Views;
 
 namespace Android.App;
 
-public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+public enum Result { Canceled = 0, Ok = -1 }
 
 public class Activity : Context
 {

@@ -59,7 +59,7 @@ namespace Android.Content
         public string? GetStringExtra(string name) => _extras.GetValueOrDefault(name) as string;
     }
 
-    public enum TrimMemory { RunningModerate = 5, RunningLow = 10, RunningCritical = 15, UiHidden = 20, Background = 40, Moderate = 60, Complete = 80 }
+    public enum TrimMemory { UiHidden = 20, Moderate = 60 }
 
     /// <summary>Reads and writes <c>content://authority/path</c> as the file <c>Ordner/authority/path</c>.</summary>
     public class ContentResolver : Java.Lang.Object
@@ -104,13 +104,7 @@ namespace Android.Content
 
         public ClipData(string? label, string[] mimeTypes, Item item) : this(new ClipDescription(label, mimeTypes), item) { }
 
-        public ClipData(ClipDescription description, Item item)
-        {
-            Description = description;
-            _eintraege.Add(item);
-        }
-
-        public ClipDescription Description { get; }
+        public ClipData(ClipDescription description, Item item) => _eintraege.Add(item);
 
         public static ClipData NewPlainText(string? label, string? text) => new(label, ["text/plain"], new Item(text));
 
@@ -134,7 +128,7 @@ namespace Android.Content
 namespace Android.Content.Res
 {
     [Flags]
-    public enum UiMode { TypeNormal = 0x1, NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
+    public enum UiMode { TypeNormal = 0x1, NightNo = 0x10, NightYes = 0x20 }
 
     public class Configuration : Java.Lang.Object
     {

@@ -28,7 +28,7 @@ namespace Android.Graphics
         public int Bottom => bottom;
     }
 
-    public enum Format { Rgba8888 = 1, Rgbx8888 = 2 }
+    public enum Format { Rgba8888 = 1 }
 
     /// <summary>Pixels as ARGB, not premultiplied.</summary>
     public sealed class Bitmap : Java.Lang.Object
@@ -143,15 +143,16 @@ namespace Android.Graphics.Pdf
         /// <summary>A page's size in PostScript points.</summary>
         public class PageInfo : Java.Lang.Object
         {
-            PageInfo(int breite, int hoehe, int nummer) => (PageWidth, PageHeight, PageNumber) = (breite, hoehe, nummer);
+            PageInfo(int breite, int hoehe) => (PageWidth, PageHeight) = (breite, hoehe);
 
             public int PageWidth { get; }
             public int PageHeight { get; }
-            public int PageNumber { get; }
 
-            public class Builder(int pageWidth, int pageHeight, int pageNumber) : Java.Lang.Object
+            public class Builder : Java.Lang.Object
             {
-                public PageInfo Create() => new(pageWidth, pageHeight, pageNumber);
+                readonly PageInfo _seite;
+                public Builder(int pageWidth, int pageHeight, int pageNumber) => _seite = new(pageWidth, pageHeight);
+                public PageInfo Create() => _seite;
             }
         }
     }

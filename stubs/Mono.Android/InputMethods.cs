@@ -73,12 +73,12 @@ public class InputMethodManager : Java.Lang.Object
 }
 
 [Flags]
-public enum ImeFlags { NoFullscreen = 0x2000000, NoExtractUi = 0x10000000 }
+public enum ImeFlags { }
 
-public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
-
-[Flags]
-public enum ShowFlags { Implicit = 1, Forced = 2 }
+public enum ImeAction { }
 
 [Flags]
-public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1 }
+public enum ShowFlags { Implicit = 1 }
+
+[Flags]
+public enum HideSoftInputFlags { None = 0 }

@@ -16,9 +16,7 @@ public sealed class Bundle : Java.Lang.Object
     public string? GetCharSequence(string? key) => Lies<string>(key);
     public void PutCharSequence(string? key, string? value) => _werte[key ?? ""] = value;
     public int GetInt(string? key) => Lies<int>(key);
-    public void PutInt(string? key, int value) => _werte[key ?? ""] = value;
     public float GetFloat(string? key, float defaultValue) => key is not null && _werte.GetValueOrDefault(key) is float f ? f : defaultValue;
-    public void PutFloat(string? key, float value) => _werte[key ?? ""] = value;
 }
 
 /// <summary>The message queue of the main thread. Whoever drives the stand-in runs it with Instrumentation.WaitForIdleSync.</summary>
@@ -73,11 +71,7 @@ public interface IBinder { }
 
 public class Binder : Java.Lang.Object, IBinder { }
 
-public sealed class CancellationSignal : Java.Lang.Object
-{
-    public bool IsCanceled { get; private set; }
-    public void Cancel() => IsCanceled = true;
-}
+public sealed class CancellationSignal : Java.Lang.Object { }
 
 /// <summary>An open file, handed out by the print spooler.</summary>
 public sealed class ParcelFileDescriptor : Java.Lang.Object

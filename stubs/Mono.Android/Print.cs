@@ -25,14 +25,12 @@ public class PrintManager : Java.Lang.Object
             {
                 Directory.CreateDirectory(Ordner);
                 var ziel = new ParcelFileDescriptor(File.Create(auftrag.Datei));
-                documentAdapter.OnWrite([PageRange.AllPages], ziel, signal, new PrintDocumentAdapter.WriteResultCallback(fertig =>
+                documentAdapter.OnWrite([PageRange.AllPages], ziel, signal, new PrintDocumentAdapter.WriteResultCallback(() =>
                 {
                     ziel.Close();
-                    auftrag.IsCompleted = fertig;
-                    auftrag.IsFailed = !fertig;
                     Looper.MainLooper.Stelle(documentAdapter.OnFinish);   // as on Android, in a later message
                 }));
-            }, () => { auftrag.IsFailed = true; documentAdapter.OnFinish(); }), null);
+            }, documentAdapter.OnFinish), null);
         });
         return auftrag;
     }
@@ -43,8 +41,6 @@ public class PrintJob : Java.Lang.Object
     internal PrintJob(PrintJobInfo info, string datei) => (Info, Datei) = (info, datei);
 
     public PrintJobInfo Info { get; }
-    public bool IsCompleted { get; internal set; }
-    public bool IsFailed { get; internal set; }
     /// <summary>Stand-in: the PDF file of the job.</summary>
     public string Datei { get; }
 }
@@ -75,7 +71,6 @@ public class PrintAttributes : Java.Lang.Object
         public string Label => label;
         public int WidthMils => widthMils;
         public int HeightMils => heightMils;
-        public bool IsPortrait => heightMils >= widthMils;
     }
 }
 
@@ -94,19 +89,17 @@ public abstract class PrintDocumentAdapter : Java.Lang.Object
         internal LayoutResultCallback(Action<PrintDocumentInfo?, bool> fertig, System.Action fehler) => (_fertig, _fehler) = (fertig, fehler);
 
         public virtual void OnLayoutFinished(PrintDocumentInfo? info, bool changed) => _fertig(info, changed);
-        public virtual void OnLayoutFailed(string? error) => _fehler();
         public virtual void OnLayoutCancelled() => _fehler();
     }
 
     public class WriteResultCallback : Java.Lang.Object
     {
-        readonly Action<bool> _fertig;
+        readonly System.Action _fertig;
 
-        internal WriteResultCallback(Action<bool> fertig) => _fertig = fertig;
+        internal WriteResultCallback(System.Action fertig) => _fertig = fertig;
 
-        public virtual void OnWriteFinished(PageRange[]? pages) => _fertig(true);
-        public virtual void OnWriteFailed(string? error) => _fertig(false);
-        public virtual void OnWriteCancelled() => _fertig(false);
+        public virtual void OnWriteFinished(PageRange[]? pages) => _fertig();
+        public virtual void OnWriteFailed(string? error) => _fertig();
     }
 }
 

@@ -234,13 +234,13 @@ namespace Android.Views
         public LayoutInDisplayCutoutMode LayoutInDisplayCutoutMode { get; set; }
     }
 
-    public enum LayoutInDisplayCutoutMode { Default = 0, ShortEdges = 1, Never = 2, Always = 3 }
+    public enum LayoutInDisplayCutoutMode { ShortEdges = 1, Always = 3 }
 
     [Flags]
     public enum SoftInput { AdjustResize = 0x10 }
 
     [Flags]
-    public enum SystemUiFlags { Visible = 0, LightStatusBar = 0x2000, LightNavigationBar = 0x10 }
+    public enum SystemUiFlags { }
 
     public interface IWindowInsetsController
     {
@@ -305,30 +305,26 @@ namespace Android.Views
         }
     }
 
-    public enum MotionEventActions
-    {
-        Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4, PointerDown = 5, PointerUp = 6, HoverMove = 7, Scroll = 8,
-        HoverEnter = 9, HoverExit = 10, ButtonPress = 11, ButtonRelease = 12, PointerIndexShift = 8, Mask = 0xFF,
-    }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, HoverMove = 7, Scroll = 8, HoverEnter = 9, HoverExit = 10, Mask = 0xFF }
 
-    public enum MotionEventToolType { Unknown = 0, Finger = 1, Stylus = 2, Mouse = 3, Eraser = 4 }
+    public enum MotionEventToolType { Finger = 1, Mouse = 3 }
 
     [Flags]
-    public enum MotionEventButtonState { Primary = 1, Secondary = 2, Tertiary = 4, Back = 8, Forward = 0x10 }
+    public enum MotionEventButtonState { }
 
     [Flags]
-    public enum MetaKeyStates { None = 0, ShiftOn = 1, AltOn = 2, CtrlOn = 0x1000, MetaOn = 0x10000 }
+    public enum MetaKeyStates { ShiftOn = 1, CtrlOn = 0x1000 }
 
     public enum Axis { X = 0, Y = 1, Pressure = 2, Vscroll = 9, Hscroll = 10 }
 
     [Flags]
-    public enum Edge { Top = 1, Bottom = 2, Left = 4, Right = 8 }
+    public enum Edge { }
 
     [Flags]
-    public enum InputSourceType { Touchscreen = 0x1002, Mouse = 0x2002, Stylus = 0x4002 }
+    public enum InputSourceType { }
 
     [Flags]
-    public enum MotionEventFlags { WindowIsObscured = 1 }
+    public enum MotionEventFlags { }
 
     public sealed class MotionEvent : Java.Lang.Object
     {
@@ -412,7 +408,7 @@ namespace Android.Views
         }
     }
 
-    public enum DragAction { Started = 1, Location = 2, Drop = 3, Ended = 4, Entered = 5, Exited = 6 }
+    public enum DragAction { Started = 1, Location = 2, Drop = 3, Entered = 5, Exited = 6 }
 
     [Flags]
     public enum DragFlags { GlobalUriRead = 1, Global = 0x100 }
@@ -459,7 +455,7 @@ namespace Android.Views
         }
     }
 
-    public enum AccessibilityLiveRegion { None = 0, Polite = 1, Assertive = 2 }
+    public enum AccessibilityLiveRegion { }
 }
 
 namespace Android.Window
@@ -479,5 +475,5 @@ namespace Android.Window
 namespace Android.Text
 {
     [Flags]
-    public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3 }
+    public enum InputTypes { }
 }

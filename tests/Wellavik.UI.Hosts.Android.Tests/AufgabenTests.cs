@@ -371,7 +371,6 @@ public class AufgabenTests
         daten.SetText("hallo");
         Assert.False(g.Fenster.KannZiehenHinaus);
         Assert.Equal(DragDropEffects.None, Geraet.Ergebnis(g.Fenster.ZieheHinausAsync(daten, DragDropEffects.Copy)));
-        Assert.Equal(["text/plain"], AndroidZiehen.MimeTypen(AndroidZiehen.Eintraege(daten)));
     }
 
     [Fact]

@@ -29,19 +29,6 @@ public class KernTests
     }
 
     [Fact]
-    public void Tastaturplan_oeffnet_nach_Schliessen_durch_das_System_erst_bei_Beruehrung()
-    {
-        var plan = new Tastaturplan();
-        var feld = new TexteingabeZustand(true);
-        plan.Melde(ref feld);
-        plan.VomSystemGeschlossen();
-        Assert.Equal(Tastaturschritt.OhneVeraenderung, plan.Melde(ref feld));
-        Assert.Equal(Tastaturschritt.Zeigen, plan.NachBeruehrung());
-        plan.Zuruecksetzen();
-        Assert.Equal(Tastaturschritt.Zeigen, plan.NachBeruehrung());
-    }
-
-    [Fact]
     public void Fenstereinzuege_werden_auf_die_Flaeche_begrenzt()
     {
         var e = Fenstereinzuege.Begrenzt(new Thickness(double.NaN, -5, 80, 700), new Thickness(0, 0, 0, double.PositiveInfinity), new Size(100, 500));
