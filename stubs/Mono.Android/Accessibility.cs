@@ -1,5 +1,5 @@
-// Stands in for Android: Android.Views.Accessibility — node infos that keep what is set on them, events, and an
-// accessibility manager that a driver switches on and off.
+// Steht für Android: Android.Views.Accessibility — Knoteninfos, die behalten, was an ihnen gesetzt wird, Ereignisse und
+// ein Barrierefreiheitsdienst, den ein Treiber ein- und ausschaltet.
 using Android.OS;
 using Java.Lang;
 
@@ -23,9 +23,9 @@ public class AccessibilityNodeInfo : Java.Lang.Object
     public static AccessibilityNodeInfo Obtain(View source) => new();
     public static AccessibilityNodeInfo Obtain(View root, int virtualDescendantId) => new() { Quelle = virtualDescendantId };
 
-    /// <summary>Stand-in: the virtual id the node was obtained for; <see cref="View.NoId"/> for the view itself.</summary>
+    /// <summary>Stellvertreter: die virtuelle Kennung, für die der Knoten geholt wurde; <see cref="View.NoId"/> für die Ansicht selbst.</summary>
     public int Quelle { get; private init; } = View.NoId;
-    /// <summary>Stand-in: the virtual id given to SetParent.</summary>
+    /// <summary>Stellvertreter: die an SetParent gegebene virtuelle Kennung.</summary>
     public int Eltern { get; private set; } = View.NoId;
 
     public string? PaneTitle { get; set; }
@@ -105,13 +105,13 @@ public class AccessibilityEvent : Java.Lang.Object
     public string? ClassName { get; set; }
     public ContentChangeTypes ContentChangeTypes { get; set; }
     public IList<ICharSequence>? Text { get; } = new List<ICharSequence>();
-    /// <summary>Stand-in: the virtual id given to SetSource.</summary>
+    /// <summary>Stellvertreter: die an SetSource gegebene virtuelle Kennung.</summary>
     public int Quelle { get; private set; } = View.NoId;
 
     public void SetSource(View root, int virtualDescendantId) => Quelle = virtualDescendantId;
 }
 
-/// <summary>Off until a driver switches it on.</summary>
+/// <summary>Aus, bis ein Treiber ihn einschaltet.</summary>
 public class AccessibilityManager : Java.Lang.Object
 {
     readonly List<IAccessibilityStateChangeListener> _horcher = [];
@@ -128,7 +128,7 @@ public class AccessibilityManager : Java.Lang.Object
 
     public bool RemoveAccessibilityStateChangeListener(IAccessibilityStateChangeListener listener) => _horcher.Remove(listener);
 
-    /// <summary>Stand-in: switches accessibility and touch exploration; a change of the first is told to the listeners.</summary>
+    /// <summary>Stellvertreter: schaltet Barrierefreiheit und Erkunden per Berührung; ein Wechsel der ersten geht an die Horcher.</summary>
     public void Schalte(bool an, bool erkunden = false)
     {
         bool gewechselt = an != IsEnabled;

@@ -1,4 +1,4 @@
-// Stands in for Android: Android.App — an activity, its lifecycle and the Instrumentation that drives it.
+// Steht für Android: Android.App — eine Aktivität, ihr Lebenszyklus und die Instrumentation, die sie treibt.
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
@@ -34,7 +34,7 @@ public class Activity : Context
     public virtual void OnTrimMemory(TrimMemory level) { }
     public virtual void OnLowMemory() { }
 
-    /// <summary>Attaches the view to the window; the system's insets follow on the looper.</summary>
+    /// <summary>Hängt die Ansicht ans Fenster; die Einzüge des Systems folgen über den Looper.</summary>
     public void SetContentView(View? view)
     {
         _inhalt?.Loese();
@@ -51,7 +51,7 @@ public class Activity : Context
     public Android.Window.IOnBackInvokedDispatcher OnBackInvokedDispatcher =>
         throw new PlatformNotSupportedException("OnBackInvokedDispatcher needs API 33.");
 
-    /// <summary>Pauses, stops and destroys the activity on the looper.</summary>
+    /// <summary>Hält die Aktivität über den Looper an, stoppt und zerstört sie.</summary>
     public void Finish()
     {
         if (IsFinishing || IsDestroyed) return;
@@ -63,7 +63,7 @@ public class Activity : Context
         });
     }
 
-    /// <summary>Puts the task in the background: the activity pauses and stops on the looper.</summary>
+    /// <summary>Schickt die Aufgabe in den Hintergrund: die Aktivität hält über den Looper an und stoppt.</summary>
     public bool MoveTaskToBack(bool nonRoot)
     {
         Looper.MainLooper!.Stelle(Verlasse);
@@ -78,10 +78,10 @@ public class Activity : Context
 
     public DragAndDropPermissions? RequestDragAndDropPermissions(DragEvent? e) => null;
 
-    /// <summary>Recorded until Instrumentation.Beantworte answers it.</summary>
+    /// <summary>Festgehalten, bis Instrumentation.Beantworte antwortet.</summary>
     public void StartActivityForResult(Intent intent, int requestCode) => _gestartet.Add((intent, requestCode));
 
-    /// <summary>Stand-in: the activities started for a result and not yet answered, oldest first.</summary>
+    /// <summary>Stellvertreter: die für ein Ergebnis gestarteten, noch unbeantworteten Aktivitäten, die älteste zuerst.</summary>
     public IReadOnlyList<(Intent Absicht, int Code)> Gestartet => _gestartet;
 
     internal void PerformCreate(Bundle? b) { _stufe = Stufe.Erzeugt; OnCreate(b); }
@@ -120,7 +120,7 @@ public class Activity : Context
     }
 }
 
-/// <summary>Drives activities as Android does.</summary>
+/// <summary>Treibt Aktivitäten, wie Android es tut.</summary>
 public class Instrumentation : Java.Lang.Object
 {
     public void CallActivityOnCreate(Activity activity, Bundle? icicle) => activity.PerformCreate(icicle);
@@ -131,9 +131,9 @@ public class Instrumentation : Java.Lang.Object
     public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
     public void CallActivityOnSaveInstanceState(Activity activity, Bundle outState) => activity.PerformSaveInstanceState(outState);
 
-    /// <summary>Runs the main looper on this thread until it is idle; one frame runs in between.</summary>
+    /// <summary>Lässt den Hauptlooper auf diesem Thread laufen, bis er leer ist; dazwischen läuft ein Bild.</summary>
     public void WaitForIdleSync() => Looper.MainLooper!.Pumpe();
 
-    /// <summary>Stand-in: answers the oldest activity that <paramref name="activity"/> started for a result.</summary>
+    /// <summary>Stellvertreter: beantwortet die älteste Aktivität, die <paramref name="activity"/> für ein Ergebnis startete.</summary>
     public void Beantworte(Activity activity, Result ergebnis, Intent? daten) => activity.Beantworte(ergebnis, daten);
 }

@@ -1,5 +1,5 @@
-// Stands in for Android: Android.Content and its neighbours — contexts, intents, the clipboard, a content resolver over
-// files in a folder, resources, settings and URIs.
+// Steht für Android: Android.Content und seine Nachbarn — Kontexte, Intents, die Zwischenablage, ein Content-Resolver über
+// Dateien in einem Ordner, Ressourcen, Einstellungen und URIs.
 using Android.Content.Res;
 using Android.Print;
 using Android.Views.Accessibility;
@@ -14,7 +14,7 @@ namespace Android.Content
         public const string InputMethodService = "input_method";
         public const string PrintService = "print";
 
-        /// <summary>The system services, one each for the whole stand-in.</summary>
+        /// <summary>Die Systemdienste, je einer für den ganzen Stellvertreter.</summary>
         static readonly Dictionary<string, Java.Lang.Object> Dienste = new()
         {
             [ClipboardService] = new ClipboardManager(),
@@ -61,13 +61,13 @@ namespace Android.Content
 
     public enum TrimMemory { UiHidden = 20, Moderate = 60 }
 
-    /// <summary>Reads and writes <c>content://authority/path</c> as the file <c>Ordner/authority/path</c>.</summary>
+    /// <summary>Liest und schreibt <c>content://authority/path</c> als die Datei <c>Ordner/authority/path</c>.</summary>
     public class ContentResolver : Java.Lang.Object
     {
-        /// <summary>Stand-in: the folder that holds the content.</summary>
+        /// <summary>Stellvertreter: der Ordner, der die Inhalte hält.</summary>
         public static string Ordner { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wellavik-inhalte");
 
-        /// <summary>Stand-in: the file behind a content URI.</summary>
+        /// <summary>Stellvertreter: die Datei hinter einer Content-URI.</summary>
         public static string Pfad(Android.Net.Uri uri)
         {
             var adresse = new System.Uri(uri.ToString());
@@ -135,7 +135,7 @@ namespace Android.Content.Res
         public UiMode UiMode { get; set; } = UiMode.TypeNormal | UiMode.NightNo;
     }
 
-    /// <summary>A phone screen of 720 × 1280 pixels at density 2 unless set otherwise.</summary>
+    /// <summary>Ein Telefonbildschirm von 720 × 1280 Bildpunkten bei Dichte 2, wenn nichts anderes gesetzt ist.</summary>
     public class Resources : Java.Lang.Object
     {
         public Configuration? Configuration { get; } = new();

@@ -1,5 +1,5 @@
-// Stands in for Android: Android.Graphics — colours, rectangles, insets, bitmaps, a canvas that records bitmaps,
-// and a PdfDocument that writes them into a PDF file.
+// Steht für Android: Android.Graphics — Farben, Rechtecke, Einzüge, Bitmaps, eine Leinwand, die Bitmaps festhält,
+// und ein PdfDocument, das sie in eine PDF-Datei schreibt.
 using System.Globalization;
 using System.IO.Compression;
 using System.Text;
@@ -30,7 +30,7 @@ namespace Android.Graphics
 
     public enum Format { Rgba8888 = 1 }
 
-    /// <summary>Pixels as ARGB, not premultiplied.</summary>
+    /// <summary>Bildpunkte als ARGB, nicht vormultipliziert.</summary>
     public sealed class Bitmap : Java.Lang.Object
     {
         Bitmap(int[] farben, int breite, int hoehe) => (Pixel, Width, Height) = (farben, breite, hoehe);
@@ -53,7 +53,7 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object { }
 
-    /// <summary>Records the bitmaps drawn on it, in page coordinates.</summary>
+    /// <summary>Hält die auf sie gezeichneten Bitmaps fest, in Seitenkoordinaten.</summary>
     public class Canvas : Java.Lang.Object
     {
         internal List<(Bitmap Bild, Rect Ziel)> Bilder { get; } = [];
@@ -72,10 +72,10 @@ namespace Android.Graphics.Pdf
         public void FinishPage(Page page) => _seiten.Add(page);
         public void Close() => _seiten.Clear();
 
-        /// <summary>Writes the finished pages, each bitmap as an image.</summary>
+        /// <summary>Schreibt die fertigen Seiten, jede Bitmap als Bild.</summary>
         public void WriteTo(Stream output)
         {
-            List<byte[]> objekte = [[], []];   // 1 catalog, 2 page tree
+            List<byte[]> objekte = [[], []];   // 1 Katalog, 2 Seitenbaum
             var kinder = new StringBuilder();
             foreach (var seite in _seiten)
             {
@@ -115,7 +115,7 @@ namespace Android.Graphics.Pdf
             pdf.CopyTo(output);
         }
 
-        /// <summary>The bitmap as an RGB image, drawn with its alpha over the white page.</summary>
+        /// <summary>Die Bitmap als RGB-Bild, mit ihrem Alpha über die weiße Seite gezeichnet.</summary>
         static byte[] Bild(Bitmap b)
         {
             var rgb = new byte[b.Width * b.Height * 3];
@@ -140,7 +140,7 @@ namespace Android.Graphics.Pdf
             public Canvas Canvas { get; } = new();
         }
 
-        /// <summary>A page's size in PostScript points.</summary>
+        /// <summary>Die Größe einer Seite in PostScript-Punkten.</summary>
         public class PageInfo : Java.Lang.Object
         {
             PageInfo(int breite, int hoehe) => (PageWidth, PageHeight) = (breite, hoehe);

@@ -1,5 +1,5 @@
-// Stands in for Android: Android.Views.InputMethods — an input method manager that connects to the focused view as an
-// IME would, and shows or hides a soft keyboard that takes its room from the window's insets.
+// Steht für Android: Android.Views.InputMethods — ein Eingabemethodendienst, der sich wie eine IME mit der fokussierten
+// Ansicht verbindet und eine Bildschirmtastatur zeigt oder verbirgt, die ihren Platz aus den Einzügen des Fensters nimmt.
 using Android.App;
 using Android.OS;
 using Java.Lang;
@@ -36,10 +36,10 @@ public class InputMethodManager : Java.Lang.Object
 {
     View? _sicht;
 
-    /// <summary>Stand-in: the connection the IME got from the view, and the editor info it was given.</summary>
+    /// <summary>Stellvertreter: die Verbindung, die die IME von der Ansicht bekam, und die ihr gegebene Editorinfo.</summary>
     public IInputConnection? Verbindung { get; private set; }
     public EditorInfo? Editor { get; private set; }
-    /// <summary>Stand-in: whether the soft keyboard shows.</summary>
+    /// <summary>Stellvertreter: ob die Bildschirmtastatur zu sehen ist.</summary>
     public bool Sichtbar { get; private set; }
 
     public void RestartInput(View view)
@@ -51,7 +51,7 @@ public class InputMethodManager : Java.Lang.Object
 
     public bool ShowSoftInput(View view, ShowFlags flags)
     {
-        if (_sicht != view) Sichtbar = false;   // the keyboard belongs to the window it was shown for
+        if (_sicht != view) Sichtbar = false;   // die Tastatur gehört dem Fenster, für das sie gezeigt wurde
         _sicht = view;
         Schalte(true);
         return true;

@@ -1,8 +1,8 @@
-// Stands in for Android: the Java peers of Mono.Android.
+// Steht für Android: die Java-Gegenstücke von Mono.Android.
 
 namespace Java.Lang
 {
-    /// <summary>The root of the Java peers.</summary>
+    /// <summary>Die Wurzel der Java-Gegenstücke.</summary>
     public class Object : IDisposable
     {
         public nint Handle { get; protected set; }

@@ -1,10 +1,10 @@
-// Stands in for Android: Android.OS — the main looper and its handler, bundles, binders, file descriptors.
+// Steht für Android: Android.OS — der Hauptlooper und sein Handler, Bundles, Binder, Dateideskriptoren.
 using Android.Views;
 using Java.Lang;
 
 namespace Android.OS;
 
-/// <summary>A key/value store.</summary>
+/// <summary>Ein Speicher von Schlüsseln und Werten.</summary>
 public sealed class Bundle : Java.Lang.Object
 {
     readonly Dictionary<string, object?> _werte = [];
@@ -19,7 +19,7 @@ public sealed class Bundle : Java.Lang.Object
     public float GetFloat(string? key, float defaultValue) => key is not null && _werte.GetValueOrDefault(key) is float f ? f : defaultValue;
 }
 
-/// <summary>The message queue of the main thread. Whoever drives the stand-in runs it with Instrumentation.WaitForIdleSync.</summary>
+/// <summary>Die Nachrichtenschlange des Hauptthreads. Wer den Stellvertreter treibt, lässt sie mit Instrumentation.WaitForIdleSync laufen.</summary>
 public sealed class Looper : Java.Lang.Object
 {
     readonly Queue<IRunnable> _schlange = new();
@@ -33,7 +33,7 @@ public sealed class Looper : Java.Lang.Object
 
     internal void Stelle(Action arbeit) => Stelle(new Lauf(arbeit));
 
-    /// <summary>Runs the queue until it is empty, then one frame, then the queue again. A failure surfaces; the rest stays queued.</summary>
+    /// <summary>Arbeitet die Schlange ab, bis sie leer ist, dann ein Bild, dann wieder die Schlange. Ein Fehler dringt durch; der Rest bleibt eingereiht.</summary>
     internal void Pumpe()
     {
         Leere();
@@ -59,7 +59,7 @@ public sealed class Looper : Java.Lang.Object
 
 public class Handler(Looper looper) : Java.Lang.Object
 {
-    /// <summary>Queues the runnable on the looper; from any thread.</summary>
+    /// <summary>Reiht die Arbeit in den Looper ein; aus jedem Thread.</summary>
     public bool Post(IRunnable r)
     {
         looper.Stelle(r);
@@ -73,7 +73,7 @@ public class Binder : Java.Lang.Object, IBinder { }
 
 public sealed class CancellationSignal : Java.Lang.Object { }
 
-/// <summary>An open file, handed out by the print spooler.</summary>
+/// <summary>Eine offene Datei, vom Druckspooler ausgegeben.</summary>
 public sealed class ParcelFileDescriptor : Java.Lang.Object
 {
     readonly FileStream _datei;

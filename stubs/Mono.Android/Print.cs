@@ -1,17 +1,17 @@
-// Stands in for Android: Android.Print — a print manager whose spooler runs a document adapter on the looper and
-// has it write the document into a PDF file.
+// Steht für Android: Android.Print — ein Druckdienst, dessen Spooler einen Dokumentadapter über den Looper laufen und
+// das Dokument in eine PDF-Datei schreiben lässt.
 using Android.OS;
 
 namespace Android.Print;
 
 public class PrintManager : Java.Lang.Object
 {
-    /// <summary>Stand-in: the folder the spooler writes the documents to.</summary>
+    /// <summary>Stellvertreter: der Ordner, in den der Spooler die Dokumente schreibt.</summary>
     public static string Ordner { get; set; } = Path.Combine(Path.GetTempPath(), "wellavik-druck");
 
     public IList<PrintJob> PrintJobs { get; } = new List<PrintJob>();
 
-    /// <summary>Lays the document out, writes all its pages and finishes, on the looper, as the print dialog would.</summary>
+    /// <summary>Legt das Dokument an, schreibt alle seine Seiten und beendet es, über den Looper, wie es der Druckdialog täte.</summary>
     public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes? attributes)
     {
         var auftrag = new PrintJob(new PrintJobInfo(printJobName, attributes),
@@ -28,7 +28,7 @@ public class PrintManager : Java.Lang.Object
                 documentAdapter.OnWrite([PageRange.AllPages], ziel, signal, new PrintDocumentAdapter.WriteResultCallback(() =>
                 {
                     ziel.Close();
-                    Looper.MainLooper.Stelle(documentAdapter.OnFinish);   // as on Android, in a later message
+                    Looper.MainLooper!.Stelle(documentAdapter.OnFinish);   // wie auf Android, in einer späteren Nachricht
                 }));
             }, documentAdapter.OnFinish), null);
         });
@@ -41,7 +41,7 @@ public class PrintJob : Java.Lang.Object
     internal PrintJob(PrintJobInfo info, string datei) => (Info, Datei) = (info, datei);
 
     public PrintJobInfo Info { get; }
-    /// <summary>Stand-in: the PDF file of the job.</summary>
+    /// <summary>Stellvertreter: die PDF-Datei des Auftrags.</summary>
     public string Datei { get; }
 }
 
@@ -64,7 +64,7 @@ public class PrintAttributes : Java.Lang.Object
         public PrintAttributes Build() => _attribute;
     }
 
-    /// <summary>A paper size in thousandths of an inch.</summary>
+    /// <summary>Ein Papierformat in Tausendstel Zoll.</summary>
     public class MediaSize(string id, string label, int widthMils, int heightMils) : Java.Lang.Object
     {
         public string Id => id;

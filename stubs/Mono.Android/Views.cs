@@ -1,5 +1,5 @@
-// Stands in for Android: Android.Views — views attached to an activity's window, a SurfaceView whose Surface is
-// memory that native/android.c draws into, the window's insets, the Choreographer, input and drag events.
+// Steht für Android: Android.Views — Ansichten am Fenster einer Aktivität, eine SurfaceView, deren Surface Speicher ist,
+// in den native/android.c zeichnet, die Einzüge des Fensters, der Choreographer, Eingabe- und Ziehereignisse.
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using Android.App;
@@ -63,7 +63,7 @@ namespace Android.Views
         public bool DispatchKeyEvent(KeyEvent e) => e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
         public bool DispatchDragEvent(DragEvent e) => OnDragEvent(e);
 
-        /// <summary>Hover actions go to DispatchHoverEvent first; what that leaves reaches OnGenericMotionEvent.</summary>
+        /// <summary>Schwebeaktionen gehen zuerst an DispatchHoverEvent; was das liegen lässt, erreicht OnGenericMotionEvent.</summary>
         public bool DispatchGenericMotionEvent(MotionEvent e) =>
             e.ActionMasked is MotionEventActions.HoverMove or MotionEventActions.HoverEnter or MotionEventActions.HoverExit && DispatchHoverEvent(e)
             || OnGenericMotionEvent(e);
@@ -97,7 +97,7 @@ namespace Android.Views
         Surface? Surface { get; }
     }
 
-    /// <summary>Its Surface, of the view's size, exists while the activity is resumed and the view attached.</summary>
+    /// <summary>Ihre Surface in der Größe der Ansicht besteht, solange die Aktivität fortgesetzt und die Ansicht angehängt ist.</summary>
     public class SurfaceView : View
     {
         readonly Halter _halter = new();
@@ -135,7 +135,7 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Memory laid out as native/android.c's Flaeche; ANativeWindow_fromSurface takes its Handle.</summary>
+    /// <summary>Speicher, angelegt wie die Flaeche in native/android.c; ANativeWindow_fromSurface nimmt ihr Handle.</summary>
     public sealed class Surface : Java.Lang.Object
     {
         internal Surface(int breite, int hoehe)
@@ -147,10 +147,10 @@ namespace Android.Views
             Marshal.WriteInt32(Handle, 8, 1);
         }
 
-        /// <summary>Stand-in: how many frames were posted.</summary>
+        /// <summary>Stellvertreter: wie viele Bilder gezeigt wurden.</summary>
         public int Gezeigt => Marshal.ReadInt32(Handle, 12);
 
-        /// <summary>Stand-in: the last posted frame, RGBA (red in the lowest byte); null before the first.</summary>
+        /// <summary>Stellvertreter: das zuletzt gezeigte Bild, RGBA (Rot im niedrigsten Byte); vor dem ersten null.</summary>
         public (int Breite, int Hoehe, uint[] Pixel)? Bild
         {
             get
@@ -164,7 +164,7 @@ namespace Android.Views
             }
         }
 
-        /// <summary>Stand-in: writes the last posted frame as a PNG file.</summary>
+        /// <summary>Stellvertreter: schreibt das zuletzt gezeigte Bild als PNG-Datei.</summary>
         public void SpeicherePng(string pfad)
         {
             var (breite, hoehe, pixel) = Bild ?? throw new InvalidOperationException("No frame was posted.");
@@ -178,7 +178,7 @@ namespace Android.Views
             var kopf = new byte[13];
             System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(kopf, breite);
             System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(kopf.AsSpan(4), hoehe);
-            (kopf[8], kopf[9]) = (8, 6);   // 8 bits, RGBA
+            (kopf[8], kopf[9]) = (8, 6);   // 8 Bit, RGBA
             Stueck(datei, "IHDR", kopf);
             Stueck(datei, "IDAT", gepackt.ToArray());
             Stueck(datei, "IEND", []);
@@ -202,7 +202,7 @@ namespace Android.Views
         }
     }
 
-    /// <summary>The activity's window. The system bars take 24 dp at the top and 48 dp at the bottom, the soft keyboard 260 dp.</summary>
+    /// <summary>Das Fenster der Aktivität. Die Systemleisten nehmen oben 24 dp und unten 48 dp, die Bildschirmtastatur 260 dp.</summary>
     public class Window : Java.Lang.Object
     {
         readonly Activity _activity;
@@ -220,7 +220,7 @@ namespace Android.Views
 
         internal bool Tastatur { get; set; }
 
-        /// <summary>Dispatches the window's insets to its content on the looper.</summary>
+        /// <summary>Gibt die Einzüge des Fensters über den Looper an seinen Inhalt.</summary>
         internal void SendeEinzuege() => Looper.MainLooper!.Stelle(() =>
         {
             float d = _activity.Resources!.DisplayMetrics!.Density;
@@ -282,7 +282,7 @@ namespace Android.Views
         public int SafeInsetBottom => 0;
     }
 
-    /// <summary>Frame callbacks run once, in the frame of the looper's next pump.</summary>
+    /// <summary>Bildrückrufe laufen einmal, im Bild des nächsten Durchlaufs des Loopers.</summary>
     public sealed class Choreographer : Java.Lang.Object
     {
         readonly List<IFrameCallback> _faellig = [];
@@ -393,7 +393,7 @@ namespace Android.Views
         public int RepeatCount { get; }
         public MetaKeyStates MetaState { get; }
 
-        /// <summary>The character of a US layout for digits, letters, space and a few signs; 0 for the rest.</summary>
+        /// <summary>Das Zeichen einer US-Belegung für Ziffern, Buchstaben, Leerzeichen und einige Zeichen; 0 für den Rest.</summary>
         public int GetUnicodeChar(MetaKeyStates metaState)
         {
             int code = (int)KeyCode;
@@ -442,10 +442,10 @@ namespace Android.Views
         bool RequestSendAccessibilityEvent(View child, AccessibilityEvent e);
     }
 
-    /// <summary>The root of an attached view; it records the accessibility events sent through it.</summary>
+    /// <summary>Die Wurzel einer angehängten Ansicht; sie hält die über sie gesendeten Barriereereignisse fest.</summary>
     public sealed class ViewRootImpl : Java.Lang.Object, IViewParent
     {
-        /// <summary>Stand-in: the events sent, oldest first.</summary>
+        /// <summary>Stellvertreter: die gesendeten Ereignisse, das älteste zuerst.</summary>
         public List<AccessibilityEvent> Gesendet { get; } = [];
 
         public bool RequestSendAccessibilityEvent(View child, AccessibilityEvent e)

@@ -1,5 +1,5 @@
-/* Stands in for Android's libandroid: the five ANativeWindow functions the host calls, over the memory of the
- * stand-in Surface (Android.Views.Surface), whose Handle points at a Flaeche. */
+/* Steht für libandroid von Android: die fünf ANativeWindow-Funktionen, die der Host ruft, über dem Speicher der
+ * stellvertretenden Surface (Android.Views.Surface), deren Handle auf eine Flaeche zeigt. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -7,7 +7,7 @@
 typedef struct { int32_t width, height, stride, format; void* bits; uint32_t reserved[6]; } ANativeWindow_Buffer;
 typedef struct { int32_t left, top, right, bottom; } ARect;
 
-/* Laid out as Surface.cs reads it. */
+/* Angelegt, wie Surface in Views.cs sie liest. */
 typedef struct {
     int32_t width, height, format, posts;
     uint32_t* bits;
