@@ -111,6 +111,9 @@ public class AufgabenTests
             (EingabeArt.KompositionEnde, Key.None, "hallo"), (EingabeArt.TasteAb, Key.Enter, null), (EingabeArt.TasteAuf, Key.Enter, null),
             (EingabeArt.TasteAb, Key.Backspace, null), (EingabeArt.TasteAuf, Key.Backspace, (string?)null)],
             g.Aktivitaet.Eingaben.Select(e => (e.Art, e.Tastencode, e.Text)));
+        g.Fenster.SetzeTexteingabe(new TexteingabeZustand(true, Kennwort: true));
+        g.Leerlauf();
+        Assert.Equal(AndroidTastatur.KlasseText | AndroidTastatur.TextKennwort, (int)imm.Editor!.InputType);
         g.Fenster.SetzeTexteingabe(default);
         g.Leerlauf();
         Assert.False(imm.Sichtbar);

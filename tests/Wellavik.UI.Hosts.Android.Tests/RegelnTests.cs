@@ -67,7 +67,7 @@ public class RegelnTests
         int Typ(TexteingabeZustand z) => AndroidTastatur.Eingabetyp(in z);
         int Optionen(TexteingabeZustand z) => AndroidTastatur.Optionen(in z);
         const int immer = AndroidTastatur.OhneVollbild | AndroidTastatur.OhneExtraktion;
-        Assert.Equal(0, Typ(new(true)));
+        Assert.Equal(AndroidTastatur.KlasseText, Typ(new(true)));
         Assert.Equal(0, Typ(new(false, Tastaturart.EMail)));
         Assert.Equal(0x12, Typ(new(true, Tastaturart.Zahl, Kennwort: true)));
         Assert.Equal(0x3002, Typ(new(true, Tastaturart.Dezimal)));

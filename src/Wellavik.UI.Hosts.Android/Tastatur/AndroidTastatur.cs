@@ -45,7 +45,7 @@ internal static class AndroidTastatur
 
     public static int Eingabetyp(in TexteingabeZustand z)
     {
-        if (!z.Aktiv || z.Tastatur == Tastaturart.Standard) return KeinTyp;
+        if (!z.Aktiv) return KeinTyp;
         switch (z.Tastatur)
         {
             case Tastaturart.Zahl:
