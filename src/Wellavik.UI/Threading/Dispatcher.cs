@@ -60,8 +60,8 @@ public sealed class Dispatcher : IDisposable
             if (_geweckt || _wecker is null || _schlange.Count == 0) return;
             _geweckt = true;
             wecker = _wecker;
+            wecker();
         }
-        wecker();
     }
 
     public void Dispose()
