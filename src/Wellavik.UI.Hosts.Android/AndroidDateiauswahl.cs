@@ -41,7 +41,8 @@ internal sealed class AndroidDateiauswahl(WellavikActivity aktivitaet)
             var adressen = Adressen(daten);
             fertig.TrySetResult(gewaehlt && adressen.Count > 0 ? ergebnis(aufloeser, adressen) : leer);
         };
-        abbruch.Register(() => { if (Offen.TryRemove(code, out _)) fertig.TrySetCanceled(abbruch); });
+        var registrierung = abbruch.Register(() => { if (Offen.TryRemove(code, out _)) fertig.TrySetCanceled(abbruch); });
+        fertig.Task.ContinueWith(_ => registrierung.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
         aktivitaet.StartActivityForResult(absicht, code);
         return fertig.Task;
     }

@@ -23,7 +23,8 @@ internal sealed class AndroidDruck(WellavikActivity aktivitaet)
         var attribute = new PrintAttributes.Builder()
             .SetMediaSize(new PrintAttributes.MediaSize(plan.Medium, auftrag.Einrichtung.Format.Name, plan.BreiteMils, plan.HoeheMils)).Build();
         var fertig = new TaskCompletionSource<bool>();
-        abbruch.Register(() => fertig.TrySetCanceled(abbruch));
+        var registrierung = abbruch.Register(() => fertig.TrySetCanceled(abbruch));
+        fertig.Task.ContinueWith(_ => registrierung.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
         manager.Print(plan.Name, new Dokument(auftrag.Seiten, plan, fertig, abbruch), attribute);
         return fertig.Task;
     }
@@ -40,9 +41,9 @@ internal sealed class AndroidDruck(WellavikActivity aktivitaet)
 
         public override void OnWrite(PageRange[]? bereiche, ParcelFileDescriptor? ziel, CancellationSignal? signal, WriteResultCallback? rueckruf)
         {
+            var pdf = new global::Android.Graphics.Pdf.PdfDocument();
             try
             {
-                var pdf = new global::Android.Graphics.Pdf.PdfDocument();
                 int breite = plan.BreiteMils * 72 / 1000, hoehe = plan.HoeheMils * 72 / 1000;   // Punkte
                 for (int i = 0; i < seiten.Count; i++)
                 {
@@ -60,6 +61,7 @@ internal sealed class AndroidDruck(WellavikActivity aktivitaet)
             }
             catch (Exception e)
             {
+                pdf.Close();
                 rueckruf?.OnWriteFailed(e.Message);
                 fertig.TrySetException(e);
             }
