@@ -54,13 +54,11 @@ public sealed class Dispatcher : IDisposable
 
     void Wecke()
     {
-        Action? wecker;
         lock (_sperre)
         {
             if (_geweckt || _wecker is null || _schlange.Count == 0) return;
             _geweckt = true;
-            wecker = _wecker;
-            wecker();
+            _wecker();
         }
     }
 
