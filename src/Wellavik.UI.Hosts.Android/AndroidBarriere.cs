@@ -196,7 +196,7 @@ namespace Wellavik.UI.Hosts.Android
             bool barriereFokus,
             BarriereStand stand = null)
         {
-            ((int, int, bool)?, (int, int)?, bool, int) tabelle = Tabellenbezug(k, stand);
+            var tabelle = Tabellenbezug(k, stand);
             bool texteingabe = (k.Muster & BarriereMuster.Textbearbeitung) != 0;
             bool umschaltbar = (k.Muster & BarriereMuster.Umschalter) != 0;
             bool dropdownEingabe = (k.Zustand & BarriereZustand.Bearbeitbar) != 0 && (k.Muster & BarriereMuster.Wertdarstellung) != 0;
@@ -220,7 +220,7 @@ namespace Wellavik.UI.Hosts.Android
                 _ => 0
             };
 
-            (int, int, bool)? sammlung = tabelle.Item1;
+            (int, int, bool)? sammlung = tabelle.Sammlung;
             if (sammlung == null && optionsgruppe)
             {
                 sammlung = (k.Kinder.Length, 1, false);
@@ -231,7 +231,7 @@ namespace Wellavik.UI.Hosts.Android
                 sammlung = (k.ZeilenAnzahl, Math.Max(1, k.SpaltenAnzahl), k.Rolle == AutomationRolle.Baum);
             }
 
-            (int, int)? element = tabelle.Item2;
+            (int, int)? element = tabelle.Zelle;
             if (element == null && (k.Muster & BarriereMuster.Rasterelement) != 0 && k.Zeile >= 0)
             {
                 element = (k.Zeile, Math.Max(0, k.Spalte));
@@ -265,13 +265,13 @@ namespace Wellavik.UI.Hosts.Android
                 bereich,
                 auswahl,
                 KannFortschritt(k),
-                tabelle.Item3,
-                tabelle.Item4,
+                tabelle.Kopf,
+                tabelle.SpaltenSpanne,
                 Rollenbeschreibung(k.Rolle),
                 optionsgruppe ? 1 : 0);
         }
 
-        private static ((int, int, bool)?, (int, int)?, bool, int) Tabellenbezug(
+        private static ((int, int, bool)? Sammlung, (int, int)? Zelle, bool Kopf, int SpaltenSpanne) Tabellenbezug(
             BarriereKnoten k,
             BarriereStand stand)
         {
@@ -317,7 +317,7 @@ namespace Wellavik.UI.Hosts.Android
         /// <summary>
         /// Die Rechteckabbildung: Barriereeinheiten × Bildpunkte je Einheit, gerundet, endlich begrenzt.
         /// </summary>
-        public static (int, int, int, int) Pixel(Rect einheiten, double dichte)
+        public static (int Links, int Oben, int Rechts, int Unten) Pixel(Rect einheiten, double dichte)
         {
             if (einheiten.IsEmpty || !(dichte > 0)
                 || double.IsInfinity(dichte))
@@ -442,25 +442,25 @@ namespace Wellavik.UI.Hosts.Android
             return true;
         }
 
-        public static (int, int, int, int) PixelBeschnitten(Rect einheiten, double dichte, int breite, int hoehe)
+        public static (int Links, int Oben, int Rechts, int Unten) PixelBeschnitten(Rect einheiten, double dichte, int breite, int hoehe)
         {
-            (int, int, int, int) pixel = Pixel(einheiten, dichte);
+            var pixel = Pixel(einheiten, dichte);
             if (breite <= 0 || hoehe <= 0)
             {
                 return pixel;
             }
 
-            int links = Math.Max(pixel.Item1, 0);
-            int oben = Math.Max(pixel.Item2, 0);
-            int rechts = Math.Min(pixel.Item3, breite);
-            int unten = Math.Min(pixel.Item4, hoehe);
+            int links = Math.Max(pixel.Links, 0);
+            int oben = Math.Max(pixel.Oben, 0);
+            int rechts = Math.Min(pixel.Rechts, breite);
+            int unten = Math.Min(pixel.Unten, hoehe);
             return rechts <= links || unten <= oben ? (0, 0, 0, 0) : (links, oben, rechts, unten);
         }
 
         public static bool Sichtbar(Rect einheiten, double dichte, int breite, int hoehe)
         {
-            (int, int, int, int) beschnitten = PixelBeschnitten(einheiten, dichte, breite, hoehe);
-            return beschnitten.Item3 > beschnitten.Item1 && beschnitten.Item4 > beschnitten.Item2;
+            var beschnitten = PixelBeschnitten(einheiten, dichte, breite, hoehe);
+            return beschnitten.Rechts > beschnitten.Links && beschnitten.Unten > beschnitten.Oben;
         }
 
         /// <summary>

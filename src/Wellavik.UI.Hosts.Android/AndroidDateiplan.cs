@@ -1,6 +1,6 @@
 using Wellavik.UI.Dienste;
 
-using AInhalt = Android.Content.Intent;
+using Android.Content;
 
 namespace Wellavik.UI.Hosts.Android;
 
@@ -13,13 +13,13 @@ internal sealed record AndroidDateiplan(
     bool Mehrfach, string? Titel, bool Oeffnenbar)
 {
     /// <summary>Die Absicht „eine Datei holen“.</summary>
-    public const string AktionOeffnen = AInhalt.ActionOpenDocument;
+    public const string AktionOeffnen = Intent.ActionOpenDocument;
 
     /// <summary>Die Absicht „eine Datei anlegen“.</summary>
-    public const string AktionAnlegen = AInhalt.ActionCreateDocument;
+    public const string AktionAnlegen = Intent.ActionCreateDocument;
 
     /// <summary>Die Absicht „einen Ordner holen“.</summary>
-    public const string AktionBaum = AInhalt.ActionOpenDocumentTree;
+    public const string AktionBaum = Intent.ActionOpenDocumentTree;
 
     /// <summary>
     /// Die erste der eigenen Weckmarken; reihum werden 256 von ihr an vergeben.

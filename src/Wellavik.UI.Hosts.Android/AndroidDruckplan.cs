@@ -23,7 +23,7 @@ internal sealed record AndroidDruckplan(string Medium, int BreiteMils, int Hoehe
     public static AndroidDruckplan Plane(Seiteneinrichtung e, string titel)
     {
         var b = e.Seite;
-        static int Mils(double zoll) => (int)Math.Round(zoll, MidpointRounding.AwayFromZero);
+        static int Mils(double tausendstel) => (int)Math.Round(tausendstel, MidpointRounding.AwayFromZero);
         var breiteMm = e.Format.BreiteMm;
         var hoeheMm = e.Format.HoeheMm;
 
@@ -35,13 +35,13 @@ internal sealed record AndroidDruckplan(string Medium, int BreiteMils, int Hoehe
             _ => string.Create(CultureInfo.InvariantCulture, $"wellavik_{breiteMm:0.##}x{hoeheMm:0.##}"),
         };
 
-        var breiteZoll = (e.Quer ? b.Height : b.Width) / 96.0 * 1000;
-        var hoeheZoll = (e.Quer ? b.Width : b.Height) / 96.0 * 1000;
+        var breiteMils = (e.Quer ? b.Height : b.Width) / 96.0 * 1000;
+        var hoeheMils = (e.Quer ? b.Width : b.Height) / 96.0 * 1000;
 
         // Ohne Titel der Name des Programms, sonst auf MaxName gekürzt.
         var name = string.IsNullOrWhiteSpace(titel) ? "Wellavik.UI"
                  : titel.Length <= MaxName ? titel : titel[..MaxName];
 
-        return new(medium, Mils(breiteZoll), Mils(hoeheZoll), e.Quer, name);
+        return new(medium, Mils(breiteMils), Mils(hoeheMils), e.Quer, name);
     }
 }

@@ -124,14 +124,14 @@ public sealed class AndroidHost : IWellavikHost, IFensterHost, IHostLebenszyklus
         if (OperatingSystem.IsAndroidVersionAtLeast(31))
             akzent = AndroidDarstellung.Farbe(_activity.GetColor(17170494));
         var resolver = _activity.ContentResolver;
-        bool kontrast = resolver is not null && global::Android.Provider.Settings.Global.GetFloat(resolver, "animator_duration_scale", 1f) == 0f;
+        bool animationenAus = resolver is not null && global::Android.Provider.Settings.Global.GetFloat(resolver, "animator_duration_scale", 1f) == 0f;
         return _darstellung = new SystemDarstellung(
             akzent,
             AndroidDarstellung.IstDunkel(nacht),
             false,
             "Roboto",
             null,
-            kontrast);
+            animationenAus);
     }
 
     internal void PruefeSystemDarstellung() {
@@ -224,16 +224,16 @@ public sealed class AndroidHost : IWellavikHost, IFensterHost, IHostLebenszyklus
         var region = default(PixelRechteck);
         foreach (var r in geaendert) region = Pixelkopie.Huelle(region, r);
         if (region.IstLeer || geaendertePuffer) region = flaeche.Gesamt;   // frischer/anderer Puffer: ganzes Bild
-        var naRect = new NativesRechteck { Links = region.X, Oben = region.Y, Rechts = region.Rechts, Unten = region.Unten };
+        var schmutz = new NativesRechteck { Links = region.X, Oben = region.Y, Rechts = region.Rechts, Unten = region.Unten };
         NativerPuffer puffer;
-        if (NativesFenster.Sperre(_nativ, &puffer, &naRect) != 0 || puffer.Bits == null)
+        if (NativesFenster.Sperre(_nativ, &puffer, &schmutz) != 0 || puffer.Bits == null)
             return;   // dieses Bild geht verloren, das nächste kommt frisch
         try {
             if (!AndroidPuffer.KannKopieren(_geomOk, puffer.Format)) {
                 MeldeEinmal($"Pufferformat {puffer.Format} der Surface wird nicht unterstützt (erwartet RGBA_8888 oder RGBX_8888): das Bild wird nicht gezeigt.");
                 return;
             }
-            var sperre = new PixelRechteck(naRect.Links, naRect.Oben, naRect.Rechts - naRect.Links, naRect.Unten - naRect.Oben);
+            var sperre = new PixelRechteck(schmutz.Links, schmutz.Oben, schmutz.Rechts - schmutz.Links, schmutz.Unten - schmutz.Oben);
             int pufferSchritt = Math.Max(puffer.Schritt, 0), pufferHoehe = Math.Max(puffer.Hoehe, 0);
             var ziel = new Span<uint>((void*)puffer.Bits, pufferSchritt * pufferHoehe);
             Pixelkopie.Kopiere(flaeche, sperre, ziel, pufferSchritt, pufferHoehe, true);

@@ -7,9 +7,9 @@ internal readonly record struct AndroidKnoten(
   , bool Ankreuzbar, bool Angekreuzt, bool Aktiv, bool Fokussierbar, bool Fokussiert, bool Gewaehlt, bool Bearbeitbar, bool Kennwort, bool Rollbar
   , int Aktionen
   , int Live
-  , (int Positionen, int Spalten, bool Hierarchisch)? Sammlung
+  , (int Zeilen, int Spalten, bool Hierarchisch)? Sammlung
   , (int Zeile, int Spalte)? Zelle
-  , (double Start, double Ende, double Schritt)? Bereich
+  , (double Minimum, double Maximum, double Wert)? Bereich
   , (int Start, int Ende)? Textauswahl
   , bool Fortschritt = default
   , bool Kopf = default

@@ -7,7 +7,7 @@ namespace Wellavik.UI.Hosts.Android;
 /// </summary>
 internal interface ITexteingabeQuelle
 {
-    /// <summary>Ob das fokussierte Element Texteingabe verlangt — sonst gibt es keine.</summary>
+    /// <summary>Ob das Fenster gezeigt wird — nur ein gezeigtes gibt seine Texteingabe.</summary>
     bool Sichtbar { get; }
 
     /// <summary>Der Stand, der dem Rahmenwerk gemeldet wird.</summary>

@@ -45,11 +45,11 @@ public sealed class WellavikFlaeche : global::Android.Views.SurfaceView, global:
     {
         if (System.OperatingSystem.IsAndroidVersionAtLeast(30))
         {
-            var (system, kamera) = AndroidEinzuege.Trenne(
+            var (sicher, tastatur) = AndroidEinzuege.Trenne(
                 Rand(e.GetInsets(global::Android.Views.WindowInsets.Type.SystemBars())),
                 Rand(e.GetInsets(global::Android.Views.WindowInsets.Type.DisplayCutout())),
                 Rand(e.GetInsets(global::Android.Views.WindowInsets.Type.Ime())));
-            host.EinzuegeVomSystem(system, kamera, Dichte);
+            host.EinzuegeVomSystem(sicher, tastatur, Dichte);
             return;
         }
         var kerbe = new Pixelrand();
@@ -60,8 +60,8 @@ public sealed class WellavikFlaeche : global::Android.Views.SurfaceView, global:
         var fenster = new Pixelrand(e.SystemWindowInsetLeft, e.SystemWindowInsetTop,
             e.SystemWindowInsetRight, e.SystemWindowInsetBottom);
         var stabil = new Pixelrand(e.StableInsetLeft, e.StableInsetTop, e.StableInsetRight, e.StableInsetBottom);
-        var (systemAlt, kameraAlt) = AndroidEinzuege.TrenneAlt(fenster, stabil, kerbe);
-        host.EinzuegeVomSystem(systemAlt, kameraAlt, Dichte);
+        var (sicherAlt, tastaturAlt) = AndroidEinzuege.TrenneAlt(fenster, stabil, kerbe);
+        host.EinzuegeVomSystem(sicherAlt, tastaturAlt, Dichte);
     }
 
     [System.Runtime.Versioning.SupportedOSPlatform("android29.0")]

@@ -10,9 +10,6 @@ using Java.Lang;
 using Wellavik.UI.Hosts.Barriere;
 using Wellavik.UI.Media;
 using Exception = System.Exception;
-using CharSequence = Java.Lang.ICharSequence;
-using PointerEvent = Android.Views.MotionEvent;
-using Object = Java.Lang.Object;
 
 namespace Wellavik.UI.Hosts.Android;
 
@@ -122,12 +119,12 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
             {
                 if ((a.Aktionen & bit) != 0) info.AddAction(Aktion(bit));
             }
-            if (a.Fortschritt && AccessibilityNodeInfo.AccessibilityAction.ActionSetProgress is { } siegeln) info.AddAction(siegeln);
-            if (a.Sammlung is (var zeilen, var spalten, var waehlbar)) info.SetCollectionInfo(AccessibilityNodeInfo.CollectionInfo.Obtain(zeilen, spalten, waehlbar, (SelectionMode)a.Auswahlart));
+            if (a.Fortschritt && AccessibilityNodeInfo.AccessibilityAction.ActionSetProgress is { } fortschritt) info.AddAction(fortschritt);
+            if (a.Sammlung is (var zeilen, var spalten, var hierarchisch)) info.SetCollectionInfo(AccessibilityNodeInfo.CollectionInfo.Obtain(zeilen, spalten, hierarchisch, (SelectionMode)a.Auswahlart));
             if (a.Zelle is (var zeile, var spalte))
                 info.SetCollectionItemInfo(AccessibilityNodeInfo.CollectionItemInfo.Obtain(zeile, 1, spalte, a.SpaltenSpanne, a.Kopf, a.Gewaehlt));
-            if (a.Bereich is (var minimum, var maximum, var stand0))
-                info.SetRangeInfo(AccessibilityNodeInfo.RangeInfo.Obtain(RangeType.Float, (float)minimum, (float)maximum, (float)stand0));
+            if (a.Bereich is (var minimum, var maximum, var wert))
+                info.SetRangeInfo(AccessibilityNodeInfo.RangeInfo.Obtain(RangeType.Float, (float)minimum, (float)maximum, (float)wert));
             if (a.Textauswahl is (var start, var ende)) info.SetTextSelection(start, ende);
 
             info.SetParent(_flaeche, AndroidBarriere.Kennung(stand, knoten.ElternId));
@@ -183,13 +180,13 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
                     return baum.FuehreAus(virtualViewId, BarriereAktion.Markierung, global::System.Math.Min(an, bis), laenge);
 
                 default:
-                    if (AccessibilityNodeInfo.AccessibilityAction.ActionSetProgress is { } bringen && (int)action == bringen.Id)
+                    if (AccessibilityNodeInfo.AccessibilityAction.ActionSetProgress is { } fortschritt && (int)action == fortschritt.Id)
                     {
                         float wert = arguments?.GetFloat("android.view.accessibility.action.ARGUMENT_PROGRESS_VALUE", float.NaN) ?? float.NaN;
-                        return AndroidBarriere.Fortschritt(knoten, wert) is (var fHaupt, var fZwei) && baum.FuehreAus(virtualViewId, fHaupt, fZwei);
+                        return AndroidBarriere.Fortschritt(knoten, wert) is (var setzen, var geklammert) && baum.FuehreAus(virtualViewId, setzen, geklammert);
                     }
-                    if (AndroidBarriere.Aktion(knoten, (int)action) is not (var haupt, var zwei, var drei)) return false;
-                    bool erfolgt = baum.FuehreAus(virtualViewId, haupt, zwei, drei);
+                    if (AndroidBarriere.Aktion(knoten, (int)action) is not (var barriereAktion, var erster, var zweiter)) return false;
+                    bool erfolgt = baum.FuehreAus(virtualViewId, barriereAktion, erster, zweiter);
                     if (erfolgt && (int)action == 16 /* ACTION_CLICK */) Sende(virtualViewId, (int)EventTypes.ViewClicked, 0, null);
                     return erfolgt;
             }

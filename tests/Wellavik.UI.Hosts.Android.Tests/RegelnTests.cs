@@ -105,7 +105,7 @@ public class RegelnTests
         var (sicher, tastatur) = AndroidEinzuege.Trenne(new(0, 50, 0, 90), new(30, 80, 0, 0), new(0, 0, 0, 700));
         Assert.Equal((new Pixelrand(30, 80, 0, 90), new Pixelrand(0, 0, 0, 700)), (sicher, tastatur));
         Assert.Equal((new Pixelrand(0, 50, 0, 96), new Pixelrand(0, 0, 0, 600)), AndroidEinzuege.TrenneAlt(new(0, 50, 0, 600), new(0, 50, 0, 96), new()));
-        Assert.Equal(new Pixelrand(), AndroidEinzuege.TrenneAlt(new(0, 50, 0, 96), new(0, 50, 0, 96), new()).AltSicher);
+        Assert.Equal(new Pixelrand(), AndroidEinzuege.TrenneAlt(new(0, 50, 0, 96), new(0, 50, 0, 96), new()).Tastatur);
         var e = AndroidEinzuege.Begrenze(new(0, 50, 0, 90), new(0, 0, 0, 3000), 300, 1000, 2);
         Assert.Equal((new Thickness(0, 25, 0, 45), new Thickness(0, 0, 0, 500)), (e.Sicher, e.Tastatur));
         var offen = new Fenstereinzuege(default, new(0, 0, 0, 1));

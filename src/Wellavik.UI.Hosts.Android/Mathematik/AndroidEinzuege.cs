@@ -10,7 +10,7 @@ internal static class AndroidEinzuege
         Pixelrand leisten, Pixelrand ausschnitt, Pixelrand ime) =>
         (Pixelrand.Groesser(leisten, ausschnitt), ime);
 
-    public static (Pixelrand Stabil, Pixelrand AltSicher) TrenneAlt(
+    public static (Pixelrand Sicher, Pixelrand Tastatur) TrenneAlt(
         Pixelrand system, Pixelrand stabil, Pixelrand ausschnitt) =>
         (Pixelrand.Groesser(stabil, ausschnitt),
             new Pixelrand(0, 0, 0, system.Unten > stabil.Unten ? system.Unten : 0));

@@ -17,7 +17,7 @@ internal static class AndroidTastatur
     public const int ZahlVorzeichen = 0x1000;
     /// InputType.TYPE_NUMBER_FLAG_DECIMAL
     public const int ZahlDezimal = 0x2000;
-    /// InputType.TYPE_NUMBER_FLAG_PASSWORD
+    /// InputType.TYPE_NUMBER_VARIATION_PASSWORD
     public const int ZahlKennwort = 0x10;
     /// InputType.TYPE_TEXT_VARIATION_URI
     public const int TextUri = 0x10;
