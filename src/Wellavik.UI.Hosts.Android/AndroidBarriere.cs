@@ -95,11 +95,11 @@ namespace Wellavik.UI.Hosts.Android
         public static int Aktionen(BarriereKnoten k, bool barriereFokus)
         {
             int aktionen = barriereFokus
-                ? 128
-                : 64;
+                ? AndroidA11y.BarriereFokusWeg
+                : AndroidA11y.BarriereFokus;
             if ((k.Zustand & (BarriereZustand.Fokussierbar | BarriereZustand.Fokussiert)) == BarriereZustand.Fokussierbar)
             {
-                aktionen |= 1;
+                aktionen |= AndroidA11y.Fokus;
             }
 
             if ((k.Zustand & BarriereZustand.Aktiviert) == 0)
@@ -109,44 +109,44 @@ namespace Wellavik.UI.Hosts.Android
 
             if ((k.Muster & (BarriereMuster.Aufruf | BarriereMuster.Umschalter)) != 0)
             {
-                aktionen |= 16;
+                aktionen |= AndroidA11y.Klick;
             }
 
             if ((k.Muster & BarriereMuster.Auswahlelement) != 0)
             {
                 aktionen |= (k.Zustand & BarriereZustand.Ausgewaehlt) != 0
-                    ? 8
-                    : 20;
+                    ? AndroidA11y.AuswahlWeg
+                    : AndroidA11y.Auswahl | AndroidA11y.Klick;
             }
 
             if ((k.Muster & BarriereMuster.Auszugsmuster) != 0 && k.Klappzustand != ExpandCollapseState.LeafNode)
             {
                 aktionen |= k.Klappzustand == ExpandCollapseState.Expanded
-                    ? 524288
-                    : 262144;
+                    ? AndroidA11y.Zuklappen
+                    : AndroidA11y.Aufklappen;
             }
 
             if ((k.Muster & BarriereMuster.Bereichsmuster) != 0 && !k.Bereich.NurLesen)
             {
-                aktionen |= 4096 | 8192;
+                aktionen |= AndroidA11y.Vor | AndroidA11y.Zurueck;
             }
 
             if ((k.Muster & BarriereMuster.Bildlaufmuster) != 0)
             {
                 bool vorneMoeglich = k.Bildlauf.RolltSenkrecht ? k.Bildlauf.Senkrecht < 100 : k.Bildlauf.RolltWaagrecht && k.Bildlauf.Waagrecht < 100;
                 bool hintenMoeglich = k.Bildlauf.RolltSenkrecht ? k.Bildlauf.Senkrecht > 0 : k.Bildlauf.RolltWaagrecht && k.Bildlauf.Waagrecht > 0;
-                if (vorneMoeglich) aktionen |= 4096;
-                if (hintenMoeglich) aktionen |= 8192;
+                if (vorneMoeglich) aktionen |= AndroidA11y.Vor;
+                if (hintenMoeglich) aktionen |= AndroidA11y.Zurueck;
             }
 
             if ((k.Muster & BarriereMuster.Wertdarstellung) != 0 && !k.WertNurLesen)
             {
-                aktionen |= 2097152;
+                aktionen |= AndroidA11y.TextSetzen;
             }
 
             if ((k.Muster & BarriereMuster.Textbearbeitung) != 0)
             {
-                aktionen |= 131072;
+                aktionen |= AndroidA11y.TextAuswahl;
             }
 
             return aktionen;
@@ -159,28 +159,28 @@ namespace Wellavik.UI.Hosts.Android
         {
             switch (aktion)
             {
-                case 16 when (k.Muster & BarriereMuster.Aufruf) != 0:
+                case AndroidA11y.Klick when (k.Muster & BarriereMuster.Aufruf) != 0:
                     return (BarriereAktion.Aufrufen, 0, 0);
-                case 16 when (k.Muster & BarriereMuster.Umschalter) != 0:
+                case AndroidA11y.Klick when (k.Muster & BarriereMuster.Umschalter) != 0:
                     return (BarriereAktion.Umschalten, 0, 0);
-                case 16 when (k.Muster & BarriereMuster.Auswahlelement) != 0:
-                case 4 when (k.Muster & BarriereMuster.Auswahlelement) != 0:
+                case AndroidA11y.Klick when (k.Muster & BarriereMuster.Auswahlelement) != 0:
+                case AndroidA11y.Auswahl when (k.Muster & BarriereMuster.Auswahlelement) != 0:
                     return (BarriereAktion.Auswaehlen, 0, 0);
-                case 8 when (k.Muster & BarriereMuster.Auswahlelement) != 0:
+                case AndroidA11y.AuswahlWeg when (k.Muster & BarriereMuster.Auswahlelement) != 0:
                     return (BarriereAktion.AuswahlAufheben, 0, 0);
-                case 262144:
+                case AndroidA11y.Aufklappen:
                     return (BarriereAktion.Aufklappen, 0, 0);
-                case 524288:
+                case AndroidA11y.Zuklappen:
                     return (BarriereAktion.Zuklappen, 0, 0);
-                case 1:
+                case AndroidA11y.Fokus:
                     return (BarriereAktion.Fokussieren, 0, 0);
-                case 4096 when (k.Muster & BarriereMuster.Bereichsmuster) != 0:
+                case AndroidA11y.Vor when (k.Muster & BarriereMuster.Bereichsmuster) != 0:
                     return (BarriereAktion.Erhoehen, 0, 0);
-                case 8192 when (k.Muster & BarriereMuster.Bereichsmuster) != 0:
+                case AndroidA11y.Zurueck when (k.Muster & BarriereMuster.Bereichsmuster) != 0:
                     return (BarriereAktion.Verringern, 0, 0);
-                case 4096:
+                case AndroidA11y.Vor:
                     return (BarriereAktion.Blaettern, k.Bildlauf.RolltSenkrecht ? 2.0 : 3.0, k.Bildlauf.RolltSenkrecht ? 3.0 : 2.0);
-                case 8192:
+                case AndroidA11y.Zurueck:
                     return (BarriereAktion.Blaettern, k.Bildlauf.RolltSenkrecht ? 2.0 : 0.0, k.Bildlauf.RolltSenkrecht ? 0.0 : 2.0);
                 default:
                     return null;
@@ -215,9 +215,9 @@ namespace Wellavik.UI.Hosts.Android
                 && (k.Bildlauf.RolltSenkrecht || k.Bildlauf.RolltWaagrecht);
             int live = k.Live switch
             {
-                AutomationLiveSetting.Polite => 1,
-                AutomationLiveSetting.Assertive => 2,
-                _ => 0
+                AutomationLiveSetting.Polite => AndroidA11y.LiveHoeflich,
+                AutomationLiveSetting.Assertive => AndroidA11y.LiveBestimmt,
+                _ => AndroidA11y.LiveAus
             };
 
             (int, int, bool)? sammlung = tabelle.Sammlung;
@@ -268,7 +268,7 @@ namespace Wellavik.UI.Hosts.Android
                 tabelle.Kopf,
                 tabelle.SpaltenSpanne,
                 Rollenbeschreibung(k.Rolle),
-                optionsgruppe ? 1 : 0);
+                optionsgruppe ? AndroidA11y.AuswahlEinzeln : AndroidA11y.AuswahlKeine);
         }
 
         private static ((int, int, bool)? Sammlung, (int, int)? Zelle, bool Kopf, int SpaltenSpanne) Tabellenbezug(
@@ -344,7 +344,7 @@ namespace Wellavik.UI.Hosts.Android
         /// </summary>
         public static int Kennung(BarriereStand stand, int id)
         {
-            return id != stand.Wurzel.Id ? id : -1;
+            return id != stand.Wurzel.Id ? id : AndroidA11y.Ansicht;
         }
 
         /// <summary>
@@ -397,11 +397,11 @@ namespace Wellavik.UI.Hosts.Android
         /// </summary>
         public static void Fensterwechsel(List<(int, int, int, string)> ziel, BarriereKnoten wurzel = null)
         {
-            ziel.Add((-1, 2048, 1, null));
+            ziel.Add((AndroidA11y.Ansicht, AndroidA11y.Inhalt, AndroidA11y.AenderungTeilbaum, null));
             string titel = AndroidBarriere.Fenstertitel(wurzel);
             if (titel is not null)
             {
-                ziel.Add((-1, 32, 16, titel));
+                ziel.Add((AndroidA11y.Ansicht, AndroidA11y.FensterZustand, AndroidA11y.AenderungBereichErschienen, titel));
             }
         }
 
@@ -412,8 +412,8 @@ namespace Wellavik.UI.Hosts.Android
         {
             if (verlassen)
             {
-                if (zuletzt != int.MinValue) ziel.Add((zuletzt, 256, 0, null));
-                zuletzt = int.MinValue;
+                if (zuletzt != AndroidA11y.KeineKennung) ziel.Add((zuletzt, AndroidA11y.HoverVerlassen, 0, null));
+                zuletzt = AndroidA11y.KeineKennung;
                 return;
             }
 
@@ -422,8 +422,8 @@ namespace Wellavik.UI.Hosts.Android
                 return;
             }
 
-            if (zuletzt != int.MinValue) ziel.Add((zuletzt, 256, 0, null));
-            ziel.Add((id, 128, 0, null));
+            if (zuletzt != AndroidA11y.KeineKennung) ziel.Add((zuletzt, AndroidA11y.HoverVerlassen, 0, null));
+            ziel.Add((id, AndroidA11y.HoverBetreten, 0, null));
             zuletzt = id;
         }
 
@@ -437,8 +437,8 @@ namespace Wellavik.UI.Hosts.Android
                 return false;
             }
 
-            if (alt != int.MinValue) ziel.Add((alt, 65536, 0, null));
-            if (neu != int.MinValue) ziel.Add((neu, 32768, 0, null));
+            if (alt != AndroidA11y.KeineKennung) ziel.Add((alt, AndroidA11y.BarriereFokusGeloescht, 0, null));
+            if (neu != AndroidA11y.KeineKennung) ziel.Add((neu, AndroidA11y.BarriereFokussiert, 0, null));
             return true;
         }
 
@@ -473,36 +473,36 @@ namespace Wellavik.UI.Hosts.Android
                 case BarriereEreignisArt.Neuaufbau:
                 case BarriereEreignisArt.StrukturGeaendert:
                 case BarriereEreignisArt.Erschienen:
-                    int kennung = e.Art == BarriereEreignisArt.StrukturGeaendert && e.Id != stand.Wurzel.Id ? e.Id : -1;
-                    ziel.Add((kennung, 2048, 1, null));
+                    int kennung = e.Art == BarriereEreignisArt.StrukturGeaendert && e.Id != stand.Wurzel.Id ? e.Id : AndroidA11y.Ansicht;
+                    ziel.Add((kennung, AndroidA11y.Inhalt, AndroidA11y.AenderungTeilbaum, null));
                     return;
                 case BarriereEreignisArt.FokusGeaendert:
-                    ziel.Add((Kennung(stand, e.Id), 8, 0, null));
+                    ziel.Add((Kennung(stand, e.Id), AndroidA11y.Fokussiert, 0, null));
                     return;
                 case BarriereEreignisArt.EigenschaftGeaendert:
                     BarriereKnoten knoten = stand.Knoten(e.Id);
                     if (knoten is not null)
                     {
                         int barrierekennung = Kennung(stand, e.Id);
-                        int eigenschaften = (int)e.Eigenschaften;
+                        BarriereEigenschaft eigenschaften = e.Eigenschaften;
                         int inhalt = 0;
-                        if ((eigenschaften & 2) != 0) inhalt |= 4;
-                        if ((eigenschaften & 0x90) != 0) inhalt |= 2;
-                        if ((eigenschaften & 0x6C) != 0) inhalt |= 64;
-                        if (inhalt != 0) ziel.Add((barrierekennung, 2048, inhalt, null));
-                        if ((eigenschaften & 512) != 0) ziel.Add((barrierekennung, 8192, 0, null));
-                        if ((eigenschaften & 256) != 0) ziel.Add((barrierekennung, 4096, 0, null));
-                        if ((eigenschaften & 8) != 0 && (knoten.Zustand & BarriereZustand.Ausgewaehlt) != 0 && (knoten.Muster & BarriereMuster.Auswahlelement) != 0)
+                        if ((eigenschaften & BarriereEigenschaft.Name) != 0) inhalt |= AndroidA11y.AenderungBeschreibung;
+                        if ((eigenschaften & (BarriereEigenschaft.Wert | BarriereEigenschaft.Bereich)) != 0) inhalt |= AndroidA11y.AenderungText;
+                        if ((eigenschaften & (BarriereEigenschaft.Zustand | BarriereEigenschaft.Auswahl | BarriereEigenschaft.Umschaltzustand | BarriereEigenschaft.Klappzustand)) != 0) inhalt |= AndroidA11y.AenderungZustand;
+                        if (inhalt != 0) ziel.Add((barrierekennung, AndroidA11y.Inhalt, inhalt, null));
+                        if ((eigenschaften & BarriereEigenschaft.Textauswahl) != 0) ziel.Add((barrierekennung, AndroidA11y.TextauswahlGeaendert, 0, null));
+                        if ((eigenschaften & BarriereEigenschaft.Bildlauf) != 0) ziel.Add((barrierekennung, AndroidA11y.Gerollt, 0, null));
+                        if ((eigenschaften & BarriereEigenschaft.Auswahl) != 0 && (knoten.Zustand & BarriereZustand.Ausgewaehlt) != 0 && (knoten.Muster & BarriereMuster.Auswahlelement) != 0)
                         {
-                            ziel.Add((barrierekennung, 4, 0, null));
+                            ziel.Add((barrierekennung, AndroidA11y.Gewaehlt, 0, null));
                         }
                     }
                     return;
                 case BarriereEreignisArt.TextGeaendert:
-                    ziel.Add((Kennung(stand, e.Id), 2048, 2, null));
+                    ziel.Add((Kennung(stand, e.Id), AndroidA11y.Inhalt, AndroidA11y.AenderungText, null));
                     return;
                 case BarriereEreignisArt.Ankuendigung:
-                    ziel.Add((-1, 16384, 0, e.Text));
+                    ziel.Add((AndroidA11y.Ansicht, AndroidA11y.Ansage, 0, e.Text));
                     return;
             }
         }

@@ -369,7 +369,7 @@ public sealed class AndroidFenster
     /// <returns>Die gelieferten MIME-Typen.</returns>
     private static IEnumerable<string> Typen(global::Android.Content.ClipDescription? beschreibung)
     {
-        for (var i = 0; beschreibung is not null && i < beschreibung.MimeTypeCount && i < 10000; i++)
+        for (var i = 0; beschreibung is not null && i < beschreibung.MimeTypeCount && i < AndroidZiehen.MaxEintraege; i++)
         {
             yield return beschreibung.GetMimeType(i)!;
         }
@@ -386,7 +386,7 @@ public sealed class AndroidFenster
         }
         var eintraege = new List<Clipeintrag>();
         var daten = e.ClipData;
-        for (var i = 0; daten is not null && i < daten.ItemCount && i < 10000; i++)
+        for (var i = 0; daten is not null && i < daten.ItemCount && i < AndroidZiehen.MaxEintraege; i++)
         {
             var eintrag = daten.GetItemAt(i);
             if (eintrag is not null) eintraege.Add(new Clipeintrag(eintrag.Text ?? eintrag.HtmlText, eintrag.Uri?.ToString()));

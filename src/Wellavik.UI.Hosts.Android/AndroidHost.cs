@@ -129,7 +129,7 @@ public sealed class AndroidHost : IWellavikHost, IFensterHost, IHostLebenszyklus
             akzent,
             AndroidDarstellung.IstDunkel(nacht),
             false,
-            "Roboto",
+            AndroidDarstellung.Systemschrift,
             null,
             animationenAus);
     }
@@ -206,7 +206,7 @@ public sealed class AndroidHost : IWellavikHost, IFensterHost, IHostLebenszyklus
 
     bool SetzeGeometrie(int breite, int hoehe) {
         if (!AndroidPuffer.GeometrieNoetig(_geomB, _geomH, breite, hoehe)) return false;
-        _geomOk = NativesFenster.SetzeGeometrie(_nativ, breite, hoehe, 1) == 0;
+        _geomOk = NativesFenster.SetzeGeometrie(_nativ, breite, hoehe, NativesFenster.Rgba8888) == 0;
         if (_geomOk) (_geomB, _geomH) = (breite, hoehe); else (_geomB, _geomH) = (0, 0);
         return true;
     }

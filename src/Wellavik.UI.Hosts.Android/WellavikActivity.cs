@@ -23,7 +23,7 @@ public abstract class WellavikActivity : global::Android.App.Activity {
         Randlos();
         _host = new AndroidHost(this);
         // Ein gespeicherter Stand geht vor dem Start der Anwendung an den Lebenszyklus zurück.
-        var spur = zustand?.GetByteArray("wellavik.zustand");
+        var spur = zustand?.GetByteArray(AndroidLeben.ZustandSchluessel);
         if (spur is not null) _host.Lebenszyklus.StelleWiederHer(spur);
         SetContentView(_host.Flaeche);
         if (OperatingSystem.IsAndroidVersionAtLeast(33)) {   // Vorhersage-Zurück-Geste
@@ -66,7 +66,7 @@ public abstract class WellavikActivity : global::Android.App.Activity {
         var fenster = Window;
         if (fenster is null) return;
         if (OperatingSystem.IsAndroidVersionAtLeast(30))
-            fenster.InsetsController?.SetSystemBarsAppearance(AndroidLeben.Leistenaussehen(dunkel), 0b11000);
+            fenster.InsetsController?.SetSystemBarsAppearance(AndroidLeben.Leistenaussehen(dunkel), AndroidLeben.HelleLeisten);
         else if (fenster.DecorView is { } dekor)
             dekor.SystemUiFlags = (SystemUiFlags)AndroidLeben.AlteSichtbarkeit(dunkel);
     }
@@ -101,7 +101,7 @@ public abstract class WellavikActivity : global::Android.App.Activity {
         var host = _host;
         try {
             var spur = host?.Lebenszyklus.Sichere();
-            if (spur is not null && AndroidLeben.BundleTauglich(spur)) ausgang.PutByteArray("wellavik.zustand", spur);
+            if (spur is not null && AndroidLeben.BundleTauglich(spur)) ausgang.PutByteArray(AndroidLeben.ZustandSchluessel, spur);
         } catch (Exception e) { host?.Merke(e); }
     }
 

@@ -12,7 +12,7 @@ public sealed class WellavikFlaeche : global::Android.Views.SurfaceView, global:
     private Zustandshorcher horcher;
     private global::Android.Views.Accessibility.AccessibilityManager manager;
     private readonly AndroidEingabe eingabe = new();
-    private readonly Zeigerdaten[] zeiger = new Zeigerdaten[16];
+    private readonly Zeigerdaten[] zeiger = new Zeigerdaten[AndroidEingabe.MaxZeiger];
     private readonly Wellavik.UI.Hosts.Plattform.Tastaturplan plan = new();
 
     internal WellavikFlaeche(global::Android.Content.Context kontext, AndroidHost host) : base(kontext)
@@ -84,7 +84,7 @@ public sealed class WellavikFlaeche : global::Android.Views.SurfaceView, global:
     {
         if (e is null) return false;
         bool behandelt = Bewegung(e, 0, 0);
-        if ((int)e.Action % 256 == 1) Sicher(nachBeruehrung);
+        if ((int)e.Action % 256 == AndroidEingabe.AktionAuf) Sicher(nachBeruehrung);
         return behandelt;
     }
 
@@ -176,7 +176,7 @@ public sealed class WellavikFlaeche : global::Android.Views.SurfaceView, global:
     public override bool OnGenericMotionEvent(global::Android.Views.MotionEvent e)
     {
         if (e is null) return false;
-        bool rad = (int)e.Action % 256 == 8;
+        bool rad = (int)e.Action % 256 == AndroidEingabe.AktionRollen;
         return Bewegung(e, rad ? e.GetAxisValue(global::Android.Views.Axis.Vscroll) : 0,
             rad ? e.GetAxisValue(global::Android.Views.Axis.Hscroll) : 0);
     }

@@ -30,13 +30,13 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
     private readonly List<(int Id, int Typ, int Aenderung, string? Text)> _liste = [];
 
     /// <summary>
-    /// Der barrierefrei fokussierte virtuelle Knoten. <see cref="int.MinValue"/>, solange keiner
+    /// Der barrierefrei fokussierte virtuelle Knoten. <see cref="AndroidA11y.KeineKennung"/>, solange keiner
     /// fokussiert ist.
     /// </summary>
-    private int _barriereFokus = int.MinValue;
+    private int _barriereFokus = AndroidA11y.KeineKennung;
 
     /// <summary>Der zuletzt überfahrene Knoten zwecks der Hover-Ereignisse.</summary>
-    private int _hoverZuletzt = int.MinValue;
+    private int _hoverZuletzt = AndroidA11y.KeineKennung;
 
     public WellavikKnotenAnbieter(WellavikFlaeche flaeche, AndroidHost host)
     {
@@ -102,7 +102,7 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
             info.ContentDescriptionFormatted = a.Beschreibung is string t ? new Java.Lang.String(t) : null;
             if (a.Hinweis != null) info.HintText = a.Hinweis;
             // Die Rollenbeschreibung trägt Android nicht als eigenständiges Feld, nur als Hilfsangabe.
-            if (a.Rollenbeschreibung != null) info.Extras?.PutCharSequence("AccessibilityNodeInfo.roleDescription", a.Rollenbeschreibung);
+            if (a.Rollenbeschreibung != null) info.Extras?.PutCharSequence(AndroidBarriere.RollenbeschreibungSchluessel, a.Rollenbeschreibung);
             info.Checkable = a.Ankreuzbar;
             info.Checked = a.Angekreuzt;
             info.Enabled = a.Aktiv;
@@ -162,17 +162,17 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
 
             switch ((int)action)
             {
-                case 64: // ACTION_ACCESSIBILITY_FOCUS
+                case AndroidA11y.BarriereFokus: // ACTION_ACCESSIBILITY_FOCUS
                     return WechsleFokus(virtualViewId);
 
-                case 128: // ACTION_CLEAR_ACCESSIBILITY_FOCUS
-                    return _barriereFokus == virtualViewId && WechsleFokus(int.MinValue);
+                case AndroidA11y.BarriereFokusWeg: // ACTION_CLEAR_ACCESSIBILITY_FOCUS
+                    return _barriereFokus == virtualViewId && WechsleFokus(AndroidA11y.KeineKennung);
 
-                case 2097152: // ACTION_SET_TEXT
+                case AndroidA11y.TextSetzen: // ACTION_SET_TEXT
                     return baum.FuehreAus(virtualViewId, BarriereAktion.Textersetzung, 0, 0,
                         arguments?.GetCharSequence("ACTION_ARGUMENT_SET_TEXT_CHARSEQUENCE")?.ToString() ?? "");
 
-                case 131072: // ACTION_SET_SELECTION, verlangt an=<Anfang>, bis=<Ende> (je Einheit)
+                case AndroidA11y.TextAuswahl: // ACTION_SET_SELECTION, verlangt an=<Anfang>, bis=<Ende> (je Einheit)
                     int an = arguments?.GetInt("ACTION_ARGUMENT_SELECTION_START_INT") ?? 0;
                     int bis = arguments?.GetInt("ACTION_ARGUMENT_SELECTION_END_INT") ?? an;
                     // Die Richtung der Markierung ist hier nicht ausdrückbar.
@@ -187,7 +187,7 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
                     }
                     if (AndroidBarriere.Aktion(knoten, (int)action) is not (var barriereAktion, var erster, var zweiter)) return false;
                     bool erfolgt = baum.FuehreAus(virtualViewId, barriereAktion, erster, zweiter);
-                    if (erfolgt && (int)action == 16 /* ACTION_CLICK */) Sende(virtualViewId, (int)EventTypes.ViewClicked, 0, null);
+                    if (erfolgt && (int)action == AndroidA11y.Klick /* ACTION_CLICK */) Sende(virtualViewId, (int)EventTypes.ViewClicked, 0, null);
                     return erfolgt;
             }
         }
@@ -250,7 +250,7 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
             {
                 return true;
             }
-            int neu = ende ? int.MinValue : AndroidBarriere.Kennung(stand, stand.KnotenBei(new Wellavik.UI.Media.Point(ereignis.GetX() / maszstab, ereignis.GetY() / maszstab)).Id);
+            int neu = ende ? AndroidA11y.KeineKennung : AndroidBarriere.Kennung(stand, stand.KnotenBei(new Wellavik.UI.Media.Point(ereignis.GetX() / maszstab, ereignis.GetY() / maszstab)).Id);
             _liste.Clear();
             AndroidBarriere.Hover(ref _hoverZuletzt, neu, ende, _liste);
             SendeListe();
@@ -287,8 +287,8 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
     /// </summary>
     internal void Vergiss()
     {
-        _barriereFokus = int.MinValue;
-        _hoverZuletzt = int.MinValue;
+        _barriereFokus = AndroidA11y.KeineKennung;
+        _hoverZuletzt = AndroidA11y.KeineKennung;
     }
 
     /// <summary>
@@ -300,7 +300,7 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
         _liste.Clear();
         foreach (BarriereEreignis e in ereignisse)
         {
-            if (e.Art == BarriereEreignisArt.InBaumEntfernt && e.Id == _barriereFokus) _barriereFokus = int.MinValue;
+            if (e.Art == BarriereEreignisArt.InBaumEntfernt && e.Id == _barriereFokus) _barriereFokus = AndroidA11y.KeineKennung;
             AndroidBarriere.Ereignisse(stand, e, _liste);
         }
         SendeListe();
@@ -339,7 +339,7 @@ internal sealed class WellavikKnotenAnbieter : AccessibilityNodeProvider
     private void Sende(int id, int typ, int aenderung, string? text)
     {
         if (!Laeuft || _flaeche.Parent is not { } eltern) return;
-        if ((aenderung & 16) != 0 && !OperatingSystem.IsAndroidVersionAtLeast(28))
+        if ((aenderung & AndroidA11y.AenderungBereichErschienen) != 0 && !OperatingSystem.IsAndroidVersionAtLeast(28))
         {
             return;
         }

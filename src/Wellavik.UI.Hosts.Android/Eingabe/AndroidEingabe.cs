@@ -119,8 +119,8 @@ internal sealed class AndroidEingabe
 
     public static Key Taste(int code) => code switch
     {
-        >= 7 and <= 16 => (Key)(22 + code - 7),
-        >= 29 and <= 54 => (Key)(32 + code - 29),
+        >= 7 and <= 16 => Key.D0 + (code - 7),
+        >= 29 and <= 54 => Key.A + (code - 29),
         19 => Key.Up,
         20 => Key.Down,
         21 => Key.Left,
@@ -160,10 +160,9 @@ internal sealed class AndroidEingabe
         122 => Key.Home,
         123 => Key.End,
         124 => Key.Insert,
-        131 or 132 or 133 or 134 or 135 or 136 or 137 or 138 or 139 or 140 or 141 or 142
-            => (Key)(74 + code - 131),
+        >= 131 and <= 142 => Key.F1 + (code - 131),
         143 => Key.NumLock,
-        >= 144 and <= 153 => (Key)(58 + code - 144),
+        >= 144 and <= 153 => Key.NumPad0 + (code - 144),
         154 => Key.Divide,
         155 => Key.Multiply,
         156 => Key.Subtract,
