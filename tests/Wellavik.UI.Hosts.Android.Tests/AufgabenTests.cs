@@ -31,7 +31,7 @@ public class AufgabenTests
         g.Flaeche.DispatchKeyEvent(new KeyEvent(0, 0, KeyEventActions.Down, (Keycode)code, wiederholung, meta));
 
     [Fact]
-    public void J1_Start_zeigt_das_erste_Fenster_in_geraeteunabhaengiger_Groesse()
+    public void Start_zeigt_das_erste_Fenster_in_geraeteunabhaengiger_Groesse()
     {
         using var g = new Geraet();
         Assert.Equal((new Size(360, 640), 2.0), (g.Fenster.Groesse, g.Fenster.Skalierung));
@@ -40,7 +40,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J2_Ein_Bild_landet_im_Puffer_der_Oberflaeche_danach_nur_sein_geaenderter_Bereich()
+    public void Ein_Bild_landet_im_Puffer_der_Oberflaeche_danach_nur_sein_geaenderter_Bereich()
     {
         using var g = new Geraet();
         var bild = new PixelFlaeche(720, 1280);
@@ -60,7 +60,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J3_Beruehrung_Rad_und_Schweben_kommen_in_geraeteunabhaengigen_Pixeln_mit_Zeigerkennung_an()
+    public void Beruehrung_Rad_und_Schweben_kommen_in_geraeteunabhaengigen_Pixeln_mit_Zeigerkennung_an()
     {
         using var g = new Geraet();
         g.Flaeche.DispatchTouchEvent(Geraet.Zeiger(MotionEventActions.Down, Werkzeug.Finger, 0, (0, 100, 200)));
@@ -81,7 +81,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J4_Tasten_melden_sich_und_tippen_Text_ausser_mit_Strg()
+    public void Tasten_melden_sich_und_tippen_Text_ausser_mit_Strg()
     {
         using var g = new Geraet();
         Druecke(g, 29, MetaKeyStates.ShiftOn);
@@ -93,7 +93,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J5_Bildschirmtastatur_erscheint_mit_ihrer_Art_nimmt_Text_und_geht_wieder()
+    public void Bildschirmtastatur_erscheint_mit_ihrer_Art_nimmt_Text_und_geht_wieder()
     {
         using var g = new Geraet();
         var imm = (InputMethodManager)g.Aktivitaet.GetSystemService(Context.InputMethodService)!;
@@ -121,7 +121,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J6_Zurueck_fragt_ein_zweites_Fenster_zu_schliessen_und_schickt_das_letzte_in_den_Hintergrund()
+    public void Zurueck_fragt_ein_zweites_Fenster_zu_schliessen_und_schickt_das_letzte_in_den_Hintergrund()
     {
         using var g = new Geraet();
         var dialog = g.Aktivitaet.Oeffne(hoert: false);
@@ -143,7 +143,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J7_Lebenszyklus_Verbergen_Speicherdruck_und_ein_gesicherter_Stand_ueber_die_Neuerzeugung()
+    public void Lebenszyklus_Verbergen_Speicherdruck_und_ein_gesicherter_Stand_ueber_die_Neuerzeugung()
     {
         var phasen = new List<Lebensphase>();
         var druck = new List<Speicherdruck>();
@@ -175,7 +175,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J8_Arbeit_laeuft_in_der_Hauptschleife_Fehler_schlagen_dort_einmal_auf()
+    public void Arbeit_laeuft_in_der_Hauptschleife_Fehler_schlagen_dort_einmal_auf()
     {
         using var g = new Geraet();
         int lauf = 0;
@@ -195,7 +195,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J9_Die_Systemdarstellung_folgt_dem_Nachtmodus_samt_Leisten()
+    public void Die_Systemdarstellung_folgt_dem_Nachtmodus_samt_Leisten()
     {
         using var g = new Geraet();
         var a = g.Aktivitaet;
@@ -215,7 +215,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J10_Die_Systemleisten_werden_zu_sicheren_Einzuegen()
+    public void Die_Systemleisten_werden_zu_sicheren_Einzuegen()
     {
         using var g = new Geraet();
         Assert.Equal(new Thickness(0, 24, 0, 48), g.Fenster.Einzuege.Sicher);
@@ -223,7 +223,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J11_Vollbild_wechselt_nur_echt_und_bleibt_unter_API_30_aus()
+    public void Vollbild_wechselt_nur_echt_und_bleibt_unter_API_30_aus()
     {
         using var g = new Geraet();
         Assert.Equal(WindowState.Bildschirmfuellend, MobilZustand.Wechsel(WindowState.Normal, WindowState.Bildschirmfuellend));
@@ -234,7 +234,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J12_Text_geht_durch_die_Zwischenablage_und_wird_ohne_Paartrennung_gekuerzt()
+    public void Text_geht_durch_die_Zwischenablage_und_wird_ohne_Paartrennung_gekuerzt()
     {
         using var g = new Geraet();
         IZwischenablage ablage = g.Fenster;
@@ -245,7 +245,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J13_Dateiauswahl_oeffnet_speichert_und_waehlt_Ordner_ueber_Inhaltsadressen()
+    public void Dateiauswahl_oeffnet_speichert_und_waehlt_Ordner_ueber_Inhaltsadressen()
     {
         using var g = new Geraet();
         ContentResolver.Ordner = Directory.CreateTempSubdirectory().FullName;
@@ -271,7 +271,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J14_Ein_Druckauftrag_traegt_Titel_Blatt_und_Lage_und_schreibt_seine_Seiten()
+    public void Ein_Druckauftrag_traegt_Titel_Blatt_und_Lage_und_schreibt_seine_Seiten()
     {
         using var g = new Geraet();
         IDruckdienst druck = g.Fenster;
@@ -296,7 +296,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J15_Barrierebaum_wird_zu_virtuellen_Knoten_Aktionen_und_Ereignissen_und_schweigt_abgeschaltet()
+    public void Barrierebaum_wird_zu_virtuellen_Knoten_Aktionen_und_Ereignissen_und_schweigt_abgeschaltet()
     {
         using var g = new Geraet();
         var manager = (AccessibilityManager)g.Aktivitaet.GetSystemService(Context.AccessibilityService)!;
@@ -342,7 +342,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J16_Gezogenes_kommt_als_Vorschau_und_abgelegt_mit_Text_Dateien_und_Adressen_an()
+    public void Gezogenes_kommt_als_Vorschau_und_abgelegt_mit_Text_Dateien_und_Adressen_an()
     {
         using var g = new Geraet();
         var ziel = new EingabeVerwaltung();
@@ -367,7 +367,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J17_Hinausziehen_ist_unter_API_24_aus_und_endet_sofort()
+    public void Hinausziehen_ist_unter_API_24_aus_und_endet_sofort()
     {
         using var g = new Geraet();
         var daten = new DataObject();
@@ -377,7 +377,7 @@ public class AufgabenTests
     }
 
     [Fact]
-    public void J18_Nur_das_oberste_Fenster_zeichnet_und_hoert_das_letzte_beendet_die_Aktivitaet()
+    public void Nur_das_oberste_Fenster_zeichnet_und_hoert_das_letzte_beendet_die_Aktivitaet()
     {
         using var g = new Geraet();
         var unten = g.Fenster;
